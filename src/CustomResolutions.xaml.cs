@@ -15,7 +15,6 @@ using System.Windows.Media;
 using GfxUI.CustomControls;
 using GfxUI.DataHandler;
 using GfxUtils;
-using IgfxDH;
 using igfxDHLib;
 using IgfxLHM;
 using MetroIntelGenericUIFramework.Common;
@@ -302,8 +301,8 @@ namespace GfxUI.Display
 			this.contentGridAdd.Visibility = Visibility.Visible;
 			this.contentGridRemove.Visibility = Visibility.Collapsed;
 			this.contentGridHelp.Visibility = Visibility.Collapsed;
-			this.DisplayMainPage.addButton.Visibility = Visibility.Visible;
-			this.DisplayMainPage.removeButton.Visibility = Visibility.Collapsed;
+			DisplayMainPage.addButton.Visibility = Visibility.Visible;
+			DisplayMainPage.removeButton.Visibility = Visibility.Collapsed;
 			if (this.basicAdvOptions != null && this.basicAdvOptions.CurrentSelected() != null)
 			{
 				if (this.basicAdvOptions.CurrentSelected().Equals(Utils.LoadResource("Basic")))
@@ -329,22 +328,22 @@ namespace GfxUI.Display
 			// Index 1 is the Remove tab. Add and Help manage the buttons themselves.
 			if (1 == this.tabSelection)
 			{
-				this.DisplayMainPage.addButton.Visibility = Visibility.Collapsed;
-				this.DisplayMainPage.removeButton.Visibility = Visibility.Visible;
+				DisplayMainPage.addButton.Visibility = Visibility.Collapsed;
+				DisplayMainPage.removeButton.Visibility = Visibility.Visible;
 				// An empty list disables Remove instead of hiding it.
 				if (this.IsEmptyCustomModeList)
 				{
-					this.DisplayMainPage.UpdateButton(this.DisplayMainPage.removeButton, false);
+					DisplayMainPage.UpdateButton(DisplayMainPage.removeButton, false);
 					return;
 				}
-				this.DisplayMainPage.UpdateButton(this.DisplayMainPage.removeButton, true);
+				DisplayMainPage.UpdateButton(DisplayMainPage.removeButton, true);
 			}
 		}
 
 		private void HelpTabSelected()
 		{
-			this.DisplayMainPage.addButton.Visibility = Visibility.Collapsed;
-			this.DisplayMainPage.removeButton.Visibility = Visibility.Collapsed;
+			DisplayMainPage.addButton.Visibility = Visibility.Collapsed;
+			DisplayMainPage.removeButton.Visibility = Visibility.Collapsed;
 			this.contentGridAdd.Visibility = Visibility.Collapsed;
 			this.contentGridRemove.Visibility = Visibility.Collapsed;
 			this.contentGridHelp.Visibility = Visibility.Visible;
@@ -1025,8 +1024,8 @@ namespace GfxUI.Display
 						this.contentGridAdd.Visibility = Visibility.Collapsed;
 						this.contentGridRemove.Visibility = Visibility.Collapsed;
 						this.contentGridHelp.Visibility = Visibility.Collapsed;
-						this.DisplayMainPage.addButton.Visibility = Visibility.Collapsed;
-						this.DisplayMainPage.removeButton.Visibility = Visibility.Collapsed;
+						DisplayMainPage.addButton.Visibility = Visibility.Collapsed;
+						DisplayMainPage.removeButton.Visibility = Visibility.Collapsed;
 						// BIsWidi is static, so the unsupported state is shared by every instance
 						// of this page. It is cleared only when a supported display is selected
 						// again.

@@ -1,7 +1,6 @@
 namespace GfxUI.Display
 {
     using GfxUI.DataHandler;
-    using GfxUI.Util;
     using igfxDHLib;
     using MetroIntelGenericUIFramework.Common.Utils;
     using System;
@@ -160,7 +159,7 @@ namespace GfxUI.Display
                 _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.wRefreshRate =
                     _graphicsModes.GraphicsModeList[ResolutionViewModel.CurrentSelectedIndex].ModeInfo[0].SupportedRefreshRate.U16RefreshRate;
                 _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.bIsProgressive
-                    = _graphicsModes.GraphicsModeList[ResolutionViewModel.CurrentSelectedIndex].ModeInfo[0].SupportedRefreshRate.IsInterlaced == true ? igfxDHLib._CUI_SCAN_LINE_ORDER.CUI_NON_INTERLACED : igfxDHLib._CUI_SCAN_LINE_ORDER.CUI_INTERLACED;
+                    = GetScanLineOrder(_graphicsModes.GraphicsModeList[ResolutionViewModel.CurrentSelectedIndex].ModeInfo[0].SupportedRefreshRate.IsInterlaced);
                 RefreshRateViewModel.CurrentSelectedIndex = 0;
             }
         }

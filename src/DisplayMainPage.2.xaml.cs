@@ -9,7 +9,6 @@ using System.Windows.Automation;
 using GfxUI.CustomControls;
 using GfxUI.DataHandler;
 using igfxDHLib;
-using igfxLHMLib;
 using MetroIntelGenericUIFramework.UserControls;
 using MetroIntelGenericUIFramework.Common;
 
@@ -401,7 +400,7 @@ namespace GfxUI.Display
         {
             try
             {
-                if (OPMODE.EXTENDED == CurrentSelectedOpMode())
+                if (OPMODE.OPMODE_EXTENDED == CurrentSelectedOpMode())
                 {
                     // Sizes come from the configuration everywhere except for an inactive
                     // configuration on Windows T or above, where the previously held position data

@@ -1,14 +1,11 @@
 namespace GfxUI.Display
 {
-    using GfxUI.Audio;
-    using GfxUI.Common;
     using GfxUI.CustomControls;
     using GfxUI.DataHandler;
     using igfxDHLib;
     using MetroIntelGenericUIFramework;
     using MetroIntelGenericUIFramework.Common;
     using MetroIntelGenericUIFramework.CustomControls;
-    using MetroIntelGenericUIFramework.Common.Delegates;
     using MetroIntelGenericUIFramework.UserControls;
     using System;
     using System.Collections.Generic;
@@ -202,7 +199,7 @@ namespace GfxUI.Display
                     }
                 }
 
-                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.UpdatePreviewForScaling(_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex], deviceInfo[0].NativeMode, true, GetCurrentAppliedRotationFor(devId), DisplayConfig.OpmodeFromModeType(_selectedConfig.systemTopology.dwOpMode) == OPMODE.CUI_COLLAGE_MODE);
+                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.UpdatePreviewForScaling(_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex], deviceInfo[0].NativeMode, true, GetCurrentAppliedRotationFor(devId), DisplayConfig.OpmodeFromModeType(_selectedConfig.systemTopology.dwOpMode) == OPMODE.OPMODE_COLLAGE);
             }
 
             /// <summary>
@@ -316,7 +313,7 @@ namespace GfxUI.Display
                 try
                 {
                     igfxDHLib.OPMODE currentCUIOpMode = DisplayConfig.OpmodeFromModeType(_currentConfig.systemTopology.dwOpMode);
-                    bool isIdentifyVisible = currentCUIOpMode == igfxDHLib.OPMODE.CUI_MULTIPLE_MODE;
+                    bool isIdentifyVisible = currentCUIOpMode == igfxDHLib.OPMODE.OPMODE_EXTENDED;
 
                     // Identify should be shown only if the selected paths match the current paths
                     if (_selectedConfig.systemTopology.dwNumOfPaths != _currentConfig.systemTopology.dwNumOfPaths)
@@ -359,7 +356,7 @@ namespace GfxUI.Display
                     {
                         // Apply goes to the DP topology viewer when it is visible. Otherwise the
                         // page-wide apply runs.
-                        if (dpTopologyViewerInstance != null && dpTopologyViewerInstance.IsVisible)
+                        if (dpTopologyViewer != null && dpTopologyViewerInstance.IsVisible)
                         {
                             dpTopologyViewerInstance.ApplyChanges();
                         }
@@ -863,7 +860,7 @@ namespace GfxUI.Display
             /// <returns></returns>
             public bool IsdpTopologyViewerInitialized()
             {
-                return (dpTopologyViewerInstance != null ? true : false);
+                return (dpTopologyViewer != null ? true : false);
             }
 
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using GfxUI.DataHandler;
 
 namespace GfxUI.Display {
     public partial class DisplayMainPage {
@@ -635,7 +636,7 @@ namespace GfxUI.Display {
                 while (Count < selectedNoOfDisplays && currConfigDevIndex < totalAdditionalDisplays) {
                     if (-1 != Utils.GetDisplayIndexInCurrentConfig(availableDiplayIds[currConfigDevIndex], this._currentConfig)) {
                         this._selectedConfig.systemTopology.pathInfo[Count].dwTargetId = availableDiplayIds[currConfigDevIndex];
-                        UpdateSelectedConfigwithCurrentConfig(Count, currConfigDevIndex);
+                        UpdateSelectedConfigwithCurrentConfig(Count, Utils.GetDisplayIndexInCurrentConfig(availableDiplayIds[currConfigDevIndex], this._currentConfig));
                         availableDiplayIds.Remove(availableDiplayIds[currConfigDevIndex]);
                         Count++;
                         totalAdditionalDisplays--;

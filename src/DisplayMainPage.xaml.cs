@@ -484,6 +484,7 @@ namespace GfxUI.Display
 			MultipleDisplaysWindowInstance.PrimaryDisplaySelectionChangedCallBack += PrimaryDisplaySelectionChanged;
 			MultipleDisplaysWindowInstance.SecondaryDisplaySelectionChangedCallBack += SecondaryDisplaySelectionChanged;
 			MultipleDisplaysWindowInstance.ThirdDisplaySelectionChangedCallBack += ThirdDisplaySelectionChanged;
+			MultipleDisplaysWindowInstance.identifyButton.Click += (sender, e) => OnIdentifyButtonClick();
 			// The combo and grid arrays are in primary, secondary, third order, matching
 			// _deviceOptions, so the same index addresses one display slot in all three.
 			_deviceCombos = new[] { MultipleDisplaysWindowInstance.comboBoxPrimary, MultipleDisplaysWindowInstance.comboBoxSecondary, MultipleDisplaysWindowInstance.comboBoxThird };

@@ -9,8 +9,7 @@ namespace GfxUI.Display
     using System.Windows;
     using System.Windows.Controls;
     using igfxDHLib;
-    using GfxUI.Common;
-    using IgfxDH;
+    using GfxUI.DataHandler;
     using MetroIntelGenericUIFramework.ViewModels;
 
     public partial class DisplayMainPage : MainPage
@@ -146,7 +145,7 @@ namespace GfxUI.Display
 
             // Records the count after the add or remove above.
             lastSelectedNumPaths = _selectedConfig.systemTopology.dwNumOfPaths;
-            _selectedConfig.systemTopology.dwOpMode = (uint)DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), GetSelectedNumberOfDisplays(), (CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
+            _selectedConfig.systemTopology.dwOpMode = (uint)IgfxDH.DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), GetSelectedNumberOfDisplays(), (CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
 
             UpdatePinnedState(_selectedConfig.systemTopology.dwNumOfPaths, false);
             // After the count dropped below three there is no third path to assign. Every path is
@@ -201,7 +200,7 @@ namespace GfxUI.Display
             CUI_DISPLAY_TYPE displayType = IgfxDH.DataHandler.get_DisplayType(CurrentSelectedDisplayID());
             // In single display mode eDP and MIPI panels keep their advanced settings here. All
             // other types are reset.
-            if (OPMODE.OPMODE_SINGLE_DISPLAY == CurrentSelectedOpMode() && displayType != CUI_DISPLAY_TYPE.CUI_EDP && displayType != CUI_DISPLAY_TYPE.CUI_MIPI)
+            if (OPMODE.OPMODE_SINGLE == CurrentSelectedOpMode() && displayType != CUI_DISPLAY_TYPE.CUI_EDP && displayType != CUI_DISPLAY_TYPE.CUI_MIPI)
             {
                 ResetAdvancedDisplaySettings();
             }
@@ -327,7 +326,7 @@ namespace GfxUI.Display
                 // keeps whatever was filled in before the call.
                 try
                 {
-                    DataHandler.get_GetScalingWithGivenConfig(ref scalingOptions, ref _selectedConfig);
+                    IgfxDH.DataHandler.get_GetScalingWithGivenConfig(ref scalingOptions, ref _selectedConfig);
                     isModeFound = true;
                 }
                 catch (Exception)
@@ -352,7 +351,7 @@ namespace GfxUI.Display
                 tempscalingOptions.mode.vmPixelDepth = bPP;
                 try
                 {
-                    DataHandler.get_ScalingData(ref tempscalingOptions);
+                    IgfxDH.DataHandler.get_ScalingData(ref tempscalingOptions);
                 }
                 catch (Exception)
                 {
@@ -688,7 +687,7 @@ namespace GfxUI.Display
             {
                 DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.OverrideScalingGrid.Visibility = Visibility.Visible;
                 DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.OverrideScalingCheckBox.Visibility = Visibility.Visible;
-                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.OverrideScalingCheckBox.IsChecked = (igfxDHLib._OVERRIDE_SCALING.OVERRIDE_SCALING_ON == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].overrideScaling);
+                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.OverrideScalingCheckBox.IsChecked = (igfxDHLib._OVERRIDE_SCALING.OVERRIDE_OVERRIDE_SCALE == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].overrideScaling);
             }
             else
             {

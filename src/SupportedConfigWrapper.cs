@@ -84,13 +84,13 @@ namespace GfxUI.Display
         //configuration and transition.
         private void AddHybridModetoSupportedConfig(ref CUI_SUPPORTED_CONFIG supportedConfig, ref CUI_GET_CURRCONFIG_ARGS _tempCurrentConfig)
         {
-            supportedConfig.dwTotal++;
-            // Increments the caller's count first, then writes only the operating mode at the new
-            // index. The wrapper's own dwTotal keeps the count the driver reported.
+            // Writes only the operating mode at the old count, then increments the caller's
+            // count. The wrapper's own dwTotal keeps the count the driver reported.
             supportedConfig.DeviceConfig[supportedConfig.dwTotal].dwOperatingMode = (ushort)_tempCurrentConfig.systemTopology.dwOpMode;
             // The hybrid mode is listed as a key with an empty device list, so callers see the
             // mode but no display combinations for it.
             OpModeDeviceConfigMap.Add(supportedConfig.DeviceConfig[supportedConfig.dwTotal].dwOperatingMode, new List<CUI_DEVICE_CONFIG>());
+            supportedConfig.dwTotal++;
         }
 
     }

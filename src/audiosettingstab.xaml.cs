@@ -266,13 +266,13 @@ namespace GfxUI.Display
                             loadAudioControls(false);
                             LoadRadioButtonSelectAudioInput(false);
                         }
-                        else if (OPMODE.OP_MODE_USER_DEFINED == displayPage.CurrentSelectedOpMode() ||
-                                 OPMODE.OP_MODE_USER_DEFINED_CM == displayPage.CurrentSelectedOpMode()) //Hybrid,IEdis
+                        else if (OPMODE.OPMODE_EXTENDED == displayPage.CurrentSelectedOpMode() ||
+                                 OPMODE.OPMODE_HYBRID == displayPage.CurrentSelectedOpMode()) //Hybrid,IEdis
                         {
                             loadAudioControls(false);
                             LoadRadioButtonSelectAudioInput(false);
                         }
-                        else if (displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_CUSTOM) //ds /CM
+                        else if (displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_CLONE) //ds /CM
                         {
                             loadAudioControls(true);
                             LoadRadioButtonSelectAudioInput(true);
@@ -679,8 +679,8 @@ namespace GfxUI.Display
                 // For custom mode, and for collage mode with more than one display, the default
                 // comes from the clone policy. A return of 1 selects clone and 2 selects
                 // independent. Any other value leaves the selector as it is.
-                if (displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_CUSTOM ||
-                    (displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_COLLAGE && 1 < AudioDisplaysNum)) // CDS / MCD / collagemode
+                if (displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_CLONE ||
+                    (displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_COLLAGE && 1 < AudioDisplaysNum)) // CDS / MCD / collagemode
                 {
                     audPolicyRetVal = cuiDisplayAudio.GetAudioPolicyforClone(); // Clone - as single source
 
@@ -693,8 +693,8 @@ namespace GfxUI.Display
                         radioButtonSelectAudioInput.Select(Utils.LoadResource("AudioIndependent"));
                     }
                 }
-                else if ((displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_USER_DEFINED
-                    || displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_USER_DEFINED_CM))// Hybrid , EDS
+                else if ((displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_EXTENDED
+                    || displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_HYBRID))// Hybrid , EDS
                 {
                     // With one display the selector is hidden, so the EDS policy is not applied.
                     if (1 < AudioDisplaysNum) // Setting it to Independent as default
@@ -742,16 +742,16 @@ namespace GfxUI.Display
 
                 if ((null != displayPage) && (!Utils.IsChipsetFamilyAboveBDW()))
                 {
-                    if (displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_CUSTOM ||
-                        (displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_COLLAGE && 1 < AudioDisplaysNum)) // CDS / MCD / collagemode
+                    if (displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_CLONE ||
+                        (displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_COLLAGE && 1 < AudioDisplaysNum)) // CDS / MCD / collagemode
                     {
                         if (null != radioButtonSelectAudioInput && cuiDisplayAudio.GetDisplayAudioConfig() != cuiDisplayAudio.GetAudioPolicyforClone())
                         {
                             bDefaultsUpdateStatus = true;
                         }
                     }
-                    else if ((displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_USER_DEFINED
-                        || displayPage.CurrentSelectedOpMode() == OPMODE.OP_MODE_USER_DEFINED_CM))// Hybrid , EDS
+                    else if ((displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_EXTENDED
+                        || displayPage.CurrentSelectedOpMode() == OPMODE.OPMODE_HYBRID))// Hybrid , EDS
                     {
                         if (null != radioButtonSelectAudioInput && cuiDisplayAudio.GetDisplayAudioConfig() != cuiDisplayAudio.GetAudioPolicyforEDS())
                         {

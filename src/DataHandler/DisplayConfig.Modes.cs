@@ -24,7 +24,7 @@ namespace GfxUI.DataHandler
             public AspectOptions PreferredAspectOptions;
         }
 
-        /// <summary>One resolution (unturned, as the display lists it) with its refresh rates.</summary>
+        /// <summary>One resolution (the mode's own size, whatever the rotation) with its refresh rates.</summary>
         public class GraphicsMode
         {
             public ushort U16HzRes;
@@ -86,8 +86,7 @@ namespace GfxUI.DataHandler
                     return false;
                 }
                 CUI_MODE_INFO info = topology.pathInfo[deviceIndex].modeInfo;
-                bool turned = IsTurned(info.wRotation);
-                GraphicsMode mode = new GraphicsMode { U16HzRes = turned ? info.wSourceY : info.wSourceX, U16VtRes = turned ? info.wSourceX : info.wSourceY };
+                GraphicsMode mode = new GraphicsMode { U16HzRes = info.wSourceX, U16VtRes = info.wSourceY };
                 CUI_COMPENSATION current = info.systemCompensation.stCurrentCompensation;
                 mode.ModeInfo.Add(NewModeInfo(info.wRefreshRate, info.bIsProgressive == _CUI_SCAN_LINE_ORDER.CUI_IS_INTERLACED, DepthOf(info.wColorBPP),
                     current.wCompensation, current.wCustomX, current.wCustomY, current.wCompensation));
@@ -131,9 +130,8 @@ namespace GfxUI.DataHandler
             }
             bool displayChanged = changeFlags != (uint)_CUI_CHANGE_FLAGS.CUI_CHANGE_MODE;
             CUI_MODE_INFO info = topology.pathInfo[displayIndex].modeInfo;
-            bool turned = IsTurned(info.wRotation);
-            ushort width = turned ? info.wSourceY : info.wSourceX;
-            ushort height = turned ? info.wSourceX : info.wSourceY;
+            ushort width = info.wSourceX;
+            ushort height = info.wSourceY;
             if (!modes.Any(m => m.vmHzRes == width && m.vmVtRes == height))
             {
                 _CUI_DEVICE_INFO device = new _CUI_DEVICE_INFO();
@@ -157,7 +155,7 @@ namespace GfxUI.DataHandler
             FitPath(topology, (int)displayIndex, width, height, modes, displayChanged);
         }
 
-        // Sets the path's size (width x height unturned) with the closest offered rate, scan order, depth and scaling.
+        // Sets the path's mode size with the closest offered rate, scan order, depth and scaling.
         private static void FitPath(CUI_SYSTEM_TOPOLOGY topology, int index, ushort width, ushort height, List<CUI_VIDEO_MODE> modes, bool resetScaling)
         {
             CUI_MODE_INFO info = topology.pathInfo[index].modeInfo;
@@ -175,9 +173,8 @@ namespace GfxUI.DataHandler
             }
             ushort depth = DepthOf(info.wColorBPP);
             CUI_VIDEO_MODE mode = rated.Any(m => m.vmPixelDepth == depth) ? rated.First(m => m.vmPixelDepth == depth) : rated.OrderByDescending(m => m.vmPixelDepth).First();
-            bool turned = IsTurned(info.wRotation);
-            info.wSourceX = turned ? height : width;
-            info.wSourceY = turned ? width : height;
+            info.wSourceX = width;
+            info.wSourceY = height;
             info.wRefreshRate = mode.vmRefreshRate;
             info.bIsProgressive = mode.InterlaceFlag != 0 ? _CUI_SCAN_LINE_ORDER.CUI_IS_INTERLACED : _CUI_SCAN_LINE_ORDER.CUI_IS_PROGRESSIVE;
             info.wColorBPP = ColorBppOf(mode.vmPixelDepth);

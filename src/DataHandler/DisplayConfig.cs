@@ -101,11 +101,6 @@ namespace GfxUI.DataHandler
         {
             CUI_SUPPORTED_CONFIG config = new CUI_SUPPORTED_CONFIG();
             IgfxDH.DataHandler.get_SupportedConfig(ref config);
-            // The wrapper may append the hybrid mode after the driver's entries.
-            if (config.DeviceConfig == null || config.DeviceConfig.Length <= config.dwTotal)
-            {
-                Array.Resize(ref config.DeviceConfig, (int)config.dwTotal + 1);
-            }
             supportedConfig = new GfxUI.Display.SupportedConfigWrapper(ref config);
         }
 
@@ -185,9 +180,9 @@ namespace GfxUI.DataHandler
         }
 
         /// <summary>
-        /// The resolution list is shown turned when the display is at 90/270 degrees in the
-        /// applied config; the selected source size is turned when its own path is at 90/270.
-        /// Width and height must be swapped to find the selected size when exactly one of them is.
+        /// A path's source size is its mode's own size; the resolution list shows sizes turned
+        /// when the display is at 90/270 degrees in the applied config, so the selected size is
+        /// looked up with width and height swapped then.
         /// </summary>
         public static bool IsResolutionSwapRequired(int deviceIndex, ref CUI_GET_CURRCONFIG_ARGS selected, ref CUI_GET_CURRCONFIG_ARGS current)
         {
@@ -198,8 +193,7 @@ namespace GfxUI.DataHandler
             }
             uint target = sel.pathInfo[IsSharedSource(sel.dwOpMode) ? 0 : deviceIndex].dwTargetId;
             int currentIndex = PathIndexOf(current.systemTopology, target);
-            bool listTurned = currentIndex != -1 && IsTurned(current.systemTopology.pathInfo[currentIndex].modeInfo.wRotation);
-            return listTurned != IsTurned(sel.pathInfo[deviceIndex].modeInfo.wRotation);
+            return currentIndex != -1 && (current.systemTopology.pathInfo[currentIndex].modeInfo.wRotation & 5) != 0;
         }
 
         private static int PathIndexOf(CUI_SYSTEM_TOPOLOGY topology, uint targetId)
@@ -212,12 +206,6 @@ namespace GfxUI.DataHandler
                 }
             }
             return -1;
-        }
-
-        // Rotation bits: 8 = 0, 1 = 90, 2 = 180, 4 = 270 degrees.
-        private static bool IsTurned(ushort rotation)
-        {
-            return (rotation & 5) != 0;
         }
 
         // Clone and collage show one source on every display.

@@ -77,7 +77,7 @@ namespace GfxUI.Display
                         wSourceX = native.vmHzRes,
                         wSourceY = native.vmVtRes,
                         wRefreshRate = native.vmRefreshRate,
-                        wColorBPP = native.vmPixelDepth,
+                        wColorBPP = (ushort)(native.vmPixelDepth << 2),
                         wRotation = 8,
                         bIsProgressive = native.InterlaceFlag != 0 ? _CUI_SCAN_LINE_ORDER.CUI_IS_INTERLACED : _CUI_SCAN_LINE_ORDER.CUI_IS_PROGRESSIVE
                     }

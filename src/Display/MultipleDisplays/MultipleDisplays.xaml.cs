@@ -182,6 +182,12 @@ namespace GfxUI.Display
             DisplayMainPage page = Utils.DisplayMainPageInstance();
             if (!fillingBezel && page != null)
             {
+                // Bezel edits are live in collage mode; Cancel pushes the backup values back.
+                UpdateSettingsBeforeApply();
+                if (Utils.IsCollageMode(page._selectedConfig.systemTopology.dwOpMode))
+                {
+                    GfxUI.DataHandler.IgfxDH.DataHandler.set_bezelValues(ref page._selectedConfig, 0);
+                }
                 page.UpdateApplyCancelSaveButtons(true);
             }
         }

@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using GfxUI.DataHandler;
+using GfxUI.Display;
+using igfxDHLib;
+using Xunit;
+using Utils = GfxUI.Display.Utils;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GfxUI.Tests
+{
+    /// <summary>Configurations through the data layer, joined to the driver stand-in as the page joins them.</summary>
+    public class DisplayConfigTests
+    {
+        internal const uint Panel = 0x100, Hdmi = 0x200, Dp = 0x400;
+
+        internal static CUI_GET_CURRCONFIG_ARGS Current()
+        {
+            CUI_GET_CURRCONFIG_ARGS config = new CUI_GET_CURRCONFIG_ARGS();
+            DisplayConfig.GetCurrentConfig(ref config);
+            return config;
+        }
+
+        internal static uint ModeType(OPMODE opmode, uint displays)
+        {
+            return DisplayConfig.ModeTypeFromOpmode(opmode, displays, CUI_COLLAGE_TYPE.CUI_COLLAGE_HORIZONTAL);
+        }
+
+        private static CUI_GET_CURRCONFIG_ARGS PanelAndHdmi(OPMODE opmode)
+        {
+            CUI_GET_CURRCONFIG_ARGS config = new CUI_GET_CURRCONFIG_ARGS();
+            Utils.CloneConfig(Current(), ref config);
+            config.systemTopology.dwNumOfPaths = 2;
+            config.systemTopology.dwOpMode = ModeType(opmode, 2);
+            config.systemTopology.pathInfo[1] = config.systemTopology.pathInfo[0];
+            config.systemTopology.pathInfo[1].dwTargetId = Hdmi;
+            config.systemTopology.pathInfo[1].iLeft = 1920;
+            config.systemTopology.pathInfo[1].iRight = 3840;
+            return config;
+        }
+
+        [Fact]
+        public void GetSupportedConfig_GroupsTheDriversConfigurationsByModeType()
+        {
+            SupportedConfigWrapper wrapper = null;
+            DisplayConfig.GetSupportedConfig(ref wrapper);
+
+            Assert.Equal(3u, wrapper.dwAvailDev);
+            Assert.Equal((int)wrapper.dwTotal, wrapper.OpModeDeviceConfigMap.Values.Sum(list => list.Count));
+            Assert.Equal(new uint[] { Panel, Hdmi, Dp }, wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_SINGLE, 1)].Select(c => (uint)c.DispDev[0]));
+            Assert.All(wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_SINGLE, 1)], c => Assert.Equal(0, c.DispDev[1]));
+            Assert.Equal(6, wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_EXTENDED, 3)].Count);
+            Assert.True(wrapper.ThreeDisplaysSupported);
+        }
+
+        [Fact]
+        public void SupportedConfigWrapper_WithoutThreeDisplayModes_ReportsNoThreeDisplaySupport()
+        {
+            CUI_SUPPORTED_CONFIG config = new CUI_SUPPORTED_CONFIG { dwTotal = 1, dwAvailDev = 2, DeviceConfig = new CUI_DEVICE_CONFIG[2] };
+            config.DeviceConfig[0] = new CUI_DEVICE_CONFIG { dwOperatingMode = (ushort)ModeType(OPMODE.OPMODE_CLONE, 2), DispDev = new ushort[] { 0x100, 0x200, 0 } };
+
+            SupportedConfigWrapper wrapper = new SupportedConfigWrapper(ref config);
+
+            Assert.False(wrapper.ThreeDisplaysSupported);
+            Assert.Single(wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_CLONE, 2)]);
+        }
+
+        [Fact]
+        public void SetConfig_AppliesAConfigurationAndTheRevertRestoresThePreviousOne()
+        {
+            CUI_GET_CURRCONFIG_ARGS before = Current();
+            CUI_GET_CURRCONFIG_ARGS extended = PanelAndHdmi(OPMODE.OPMODE_EXTENDED);
+
+            DisplayConfig.SetConfig(ref extended, false);
+            CUI_GET_CURRCONFIG_ARGS applied = Current();
+            DisplayConfig.SetConfig(ref before, true);
+
+            Assert.True(Utils.IsExtendedMode(applied.systemTopology.dwOpMode));
+            Assert.Equal(Hdmi, applied.systemTopology.pathInfo[1].dwTargetId);
+            Assert.True(Utils.CompareConfigs(before, Current(), true));
+        }
+
+        [Fact]
+        public void SetConfig_RefusedConfigurationsChangeNothing()
+        {
+            CUI_GET_CURRCONFIG_ARGS before = Current();
+            CUI_GET_CURRCONFIG_ARGS unsupportedRate = Current();
+            unsupportedRate.systemTopology.pathInfo[0].modeInfo.wRefreshRate = 75;
+            CUI_GET_CURRCONFIG_ARGS unknownDisplay = Current();
+            unknownDisplay.systemTopology.pathInfo[0].dwTargetId = 0x800;
+            CUI_GET_CURRCONFIG_ARGS noPaths = Current();
+            noPaths.systemTopology.dwNumOfPaths = 0;
+
+            Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref unsupportedRate, false));
+            Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref unknownDisplay, false));
+            Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref noPaths, false));
+            Assert.True(Utils.CompareConfigs(before, Current(), true));
+        }
+
+        [Fact]
+        public void SetConfig_ARefusedRevertFallsBackToTheConfigurationBeforeTheApply()
+        {
+            CUI_GET_CURRCONFIG_ARGS before = Current();
+            CUI_GET_CURRCONFIG_ARGS clone = PanelAndHdmi(OPMODE.OPMODE_CLONE);
+            DisplayConfig.SetConfig(ref clone, false);
+
+            CUI_GET_CURRCONFIG_ARGS refused = Current();
+            refused.systemTopology.pathInfo[0].dwTargetId = 0x800;
+            DisplayConfig.SetConfig(ref refused, true);
+
+            Assert.True(Utils.CompareConfigs(before, Current(), true));
+            Assert.True(Utils.CompareConfigs(before, refused, true));
+        }
+
+        [Fact]
+        public void UpdateSelectedConfig_KeepsTheChosenModeSupported()
+        {
+            CUI_GET_CURRCONFIG_ARGS config = Current();
+            config.systemTopology.pathInfo[0].modeInfo.wSourceX = 1280;
+            config.systemTopology.pathInfo[0].modeInfo.wSourceY = 720;
+            config.systemTopology.pathInfo[0].modeInfo.wRefreshRate = 48;
+
+            DisplayConfig.UpdateSelectedConfig(0, ref config, (uint)_CUI_CHANGE_FLAGS.CUI_CHANGE_MODE);
+            CUI_MODE_INFO afterModeChange = config.systemTopology.pathInfo[0].modeInfo;
+
+            config.systemTopology.pathInfo[0].dwTargetId = Dp;
+            config.systemTopology.pathInfo[0].modeInfo.wSourceX = 1366;
+            config.systemTopology.pathInfo[0].modeInfo.wSourceY = 768;
+            DisplayConfig.UpdateSelectedConfig(0, ref config, 0x1F);
+            CUI_MODE_INFO afterDisplayChange = config.systemTopology.pathInfo[0].modeInfo;
+
+            Assert.Equal(new[] { 1280, 720, 60 }, new int[] { afterModeChange.wSourceX, afterModeChange.wSourceY, afterModeChange.wRefreshRate });
+            Assert.Equal(new[] { 2560, 1440, 60 }, new int[] { afterDisplayChange.wSourceX, afterDisplayChange.wSourceY, afterDisplayChange.wRefreshRate });
+        }
+
+        [Fact]
+        public void GetGraphicsModeList_HasOneEntryPerResolutionAndPerRateAndScanOrder()
+        {
+            CUI_GET_CURRCONFIG_ARGS hdmi = Current();
+            hdmi.systemTopology.pathInfo[0].dwTargetId = Hdmi;
+            DisplayConfig.GraphicsModes modes = new DisplayConfig.GraphicsModes();
+            modes.GetGraphicsModeList(0, ref hdmi);
+
+            CUI_GET_CURRCONFIG_ARGS clone = PanelAndHdmi(OPMODE.OPMODE_CLONE);
+            DisplayConfig.GraphicsModes common = new DisplayConfig.GraphicsModes();
+            common.GetGraphicsModeList(1, ref clone);
+
+            DisplayConfig.GraphicsMode fullHd = modes.GraphicsModeList.Single(m => m.U16HzRes == 1920 && m.U16VtRes == 1080);
+            Assert.Equal(modes.GraphicsModeList.Count, modes.GraphicsModeList.Select(m => m.U16HzRes * 10000 + m.U16VtRes).Distinct().Count());
+            Assert.Equal(5, fullHd.ModeInfo.Select(i => i.SupportedRefreshRate.ToString()).Distinct().Count());
+            Assert.Equal(2, fullHd.ModeInfo.Count(i => i.BIsInterlaced));
+            Assert.DoesNotContain(common.GraphicsModeList, m => m.U16HzRes == 1366 || m.U16HzRes == 800);
+            Assert.Contains(common.GraphicsModeList, m => m.U16HzRes == 1280 && m.U16VtRes == 720);
+        }
+    }
+}

@@ -24,8 +24,11 @@ namespace GfxUI
             InitializeComponent();
             IsLandscape = Width > Height;
             Title = GfxUI.DataHandler.Settings.GetAppName();
-            page = new GfxUI.Display.DisplayMainPage();
+            GfxUI.Display.DisplayMainPage displayPage = new GfxUI.Display.DisplayMainPage();
+            page = displayPage;
             Content = page;
+            // The driver's display-change notice refreshes the page once the current work is done.
+            GfxUI.DataHandler.IgfxDH.DataHandler.ConfigurationChanged += () => Dispatcher.BeginInvoke(new Action(() => displayPage.InitialiseDisplay()));
         }
 
         private void WindowSizeChanged(object sender, SizeChangedEventArgs e)

@@ -108,11 +108,10 @@ namespace GfxUI.DataHandler
         }
 
         /// <summary>
-        /// Makes the path's mode one its display supports. On a mode change (changeFlags exactly
-        /// CUI_CHANGE_MODE) the chosen resolution is kept and the current scaling stays if still
-        /// supported. On any other change (the path's display changed) the mode is kept if the
-        /// display offers it and scaling is reset to the display's preferred one. A resolution the
-        /// display lacks becomes its native one (else its largest); refresh rate, scan order and
+        /// Makes the path's mode one its display supports, for a mode change (CUI_CHANGE_MODE) and
+        /// for a refresh of the mode list alike (0x1F, after the path's display changed): the
+        /// resolution is kept if the display offers it and the current scaling stays if still
+        /// supported, else the display's preferred scaling is taken. A resolution the display lacks becomes its native one (else its largest); refresh rate, scan order and
         /// depth stay when offered at that resolution. In clone/collage a new resolution goes to every path.
         /// </summary>
         public static void UpdateSelectedConfig(uint displayIndex, ref CUI_GET_CURRCONFIG_ARGS config, uint changeFlags)
@@ -128,7 +127,6 @@ namespace GfxUI.DataHandler
             {
                 return;
             }
-            bool displayChanged = changeFlags != (uint)_CUI_CHANGE_FLAGS.CUI_CHANGE_MODE;
             CUI_MODE_INFO info = topology.pathInfo[displayIndex].modeInfo;
             ushort width = info.wSourceX;
             ushort height = info.wSourceY;
@@ -147,16 +145,16 @@ namespace GfxUI.DataHandler
                     {
                         if (i != displayIndex && topology.pathInfo[i].dwTargetId != 0)
                         {
-                            FitPath(topology, i, width, height, ModesForPath(ref config, i, out restricted), displayChanged);
+                            FitPath(topology, i, width, height, ModesForPath(ref config, i, out restricted));
                         }
                     }
                 }
             }
-            FitPath(topology, (int)displayIndex, width, height, modes, displayChanged);
+            FitPath(topology, (int)displayIndex, width, height, modes);
         }
 
         // Sets the path's mode size with the closest offered rate, scan order, depth and scaling.
-        private static void FitPath(CUI_SYSTEM_TOPOLOGY topology, int index, ushort width, ushort height, List<CUI_VIDEO_MODE> modes, bool resetScaling)
+        private static void FitPath(CUI_SYSTEM_TOPOLOGY topology, int index, ushort width, ushort height, List<CUI_VIDEO_MODE> modes)
         {
             CUI_MODE_INFO info = topology.pathInfo[index].modeInfo;
             List<CUI_VIDEO_MODE> sized = modes.FindAll(m => m.vmHzRes == width && m.vmVtRes == height);
@@ -187,7 +185,7 @@ namespace GfxUI.DataHandler
             info.systemCompensation.stCompensationCaps.wCompensation = (ushort)scaling.dwSupportedAspectOption;
             info.stPreferredCompensation.wCompensation = (ushort)scaling.dwPreferredAspectOption;
             ushort compensation = info.systemCompensation.stCurrentCompensation.wCompensation;
-            if (resetScaling || compensation == 0 || (compensation & scaling.dwSupportedAspectOption) != compensation)
+            if (compensation == 0 || (compensation & scaling.dwSupportedAspectOption) != compensation)
             {
                 info.systemCompensation.stCurrentCompensation.wCompensation = (ushort)scaling.dwPreferredAspectOption;
                 info.systemCompensation.stCurrentCompensation.wCustomX = (ushort)scaling.customScalingX.dwCustomActionCurrent;

@@ -56,7 +56,9 @@ namespace GfxUI.DataHandler
         /// <summary>
         /// Applies config. An Apply (isRevert false) remembers the configuration it replaces and
         /// throws when the driver refuses config. A revert applies config; if the driver refuses
-        /// it, the configuration remembered by the last Apply is applied instead and written to config.
+        /// it, the configuration remembered by the last Apply is applied instead. Once applied,
+        /// config is what the driver holds (positions, scaling), as the page copies it to its
+        /// current configuration.
         /// </summary>
         public static void SetConfig(ref CUI_GET_CURRCONFIG_ARGS config, bool isRevert)
         {
@@ -85,6 +87,7 @@ namespace GfxUI.DataHandler
             {
                 throw new InvalidOperationException("The driver refused the configuration: " + (CUIErrorCode)result);
             }
+            GetCurrentConfig(ref config);
         }
 
         public static void GetCollageEnableStatus(ref bool enable)

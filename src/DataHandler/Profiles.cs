@@ -36,8 +36,8 @@ namespace GfxUI.DataHandler
 
         /// <summary>
         /// Reads the saved profile. A name without a saved file (the current settings among them)
-        /// gets the driver's current state: topology, colour of the attached displays and audio,
-        /// with dwFeatureMask 1 | 2 | 8.
+        /// gets the driver's applied state: topology, colour of the attached displays (as backed up,
+        /// since colour edits reach the driver before Apply) and audio, with dwFeatureMask 1 | 2 | 8.
         /// </summary>
         public static void GetProfileData(string profileName, ref _CUI_PROFILE_DATA data)
         {
@@ -117,7 +117,7 @@ namespace GfxUI.DataHandler
             for (int i = 0; i < displays.dwTotalDisplays && i < data.DisplayInfo.ColorInfo.Length; i++)
             {
                 data.DisplayInfo.ColorInfo[i].ulDeviceID = displays.DisplayDevices[i].ulCUIID;
-                IgfxDH.DataHandler.get_ColorInfo(ref data.DisplayInfo.ColorInfo[i]);
+                IgfxDH.DataHandler.get_BackupColorInfo(ref data.DisplayInfo.ColorInfo[i]);
             }
             IgfxDH.DataHandler.get_AudioInfo(ref data.AudioInfo.DisplayAudio);
             data.Settings.dwFeatureMask = DisplayFeature | ColorFeature | AudioFeature;

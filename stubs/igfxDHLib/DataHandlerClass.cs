@@ -60,8 +60,6 @@ namespace igfxDHLib
 
             audio.dwAudioConfig = 1;
             audio.dwAudioPriority = 3;
-            audio.dwAudioDisplayNum = 2;
-            audio.dwAudioDisplayTopology = new uint[] { 0x200, 0x400, 0 };
             audio.dwAudioWoVideoSupport = 1;
             audio.dwAudioPolicyForClone = 1;
             audio.dwAudioPolicyForEDS = 2;
@@ -114,15 +112,15 @@ namespace igfxDHLib
             return m.vmHzRes == h && m.vmVtRes == v && m.vmRefreshRate == rr && (m.InterlaceFlag != 0) == (scan != 0);
         }
 
-        // Standard modes, then custom modes that are not standard ones.
+        // Standard modes, then custom modes that are not standard ones; a custom mode's desktop size is its effective size.
         private List<CUI_VIDEO_MODE> AllModes(Display d)
         {
             List<CUI_VIDEO_MODE> list = new List<CUI_VIDEO_MODE>(d.Modes);
             foreach (_CUI_BASIC_MODE c in Join(d))
             {
-                if (!Array.Exists(d.Modes, m => SameTiming(m, c.dwHActive, c.dwVActive, c.dwRR, c.bScanType)))
+                if (!Array.Exists(d.Modes, m => SameTiming(m, c.dwHEffective, c.dwVEffective, c.dwRR, c.bScanType)))
                 {
-                    list.Add(M(c.dwHActive, c.dwVActive, c.dwRR, c.bScanType != 0 ? 1u : 0u, c.dwColor == 16 ? 16u : 32u));
+                    list.Add(M(c.dwHEffective, c.dwVEffective, c.dwRR, c.bScanType != 0 ? 1u : 0u, c.dwColor == 16 ? 16u : 32u));
                 }
             }
             return list;
@@ -138,6 +136,18 @@ namespace igfxDHLib
         private bool Offers(Display d, CUI_VIDEO_MODE m)
         {
             return AllModes(d).Exists(x => SameTiming(x, m.vmHzRes, m.vmVtRes, m.vmRefreshRate, m.InterlaceFlag) && (m.vmPixelDepth == 0 || x.vmPixelDepth == m.vmPixelDepth));
+        }
+
+        /// <summary>Raised when the applied configuration changes, as a driver notifies a display change.</summary>
+        public event Action ConfigurationChanged;
+
+        private void OnConfigurationChanged()
+        {
+            Action handler = ConfigurationChanged;
+            if (handler != null)
+            {
+                handler();
+            }
         }
 
         private static uint PathsOf(uint modeType)
@@ -253,6 +263,8 @@ namespace igfxDHLib
         {
             CUI_SYSTEM_TOPOLOGY t = Copy(config).systemTopology;
             uint n = t.dwNumOfPaths;
+            // The mode type is taken for the number of paths the configuration has.
+            t.dwOpMode = get_ModeTypeFromOpmode(get_OpmodeFromModeType(t.dwOpMode), n, (CUI_COLLAGE_TYPE)t.collageConfig.dwCollageLayout);
             bool collage = t.dwOpMode == Collage2 || t.dwOpMode == Collage3;
             if (n < 1 || n > 3 || t.pathInfo == null || t.pathInfo.Length < n || PathsOf(t.dwOpMode) != n || (collage && collageStatus == 0))
             {
@@ -275,6 +287,7 @@ namespace igfxDHLib
             t.pathInfo = paths;
             Normalize(ref t);
             applied.systemTopology = t;
+            OnConfigurationChanged();
             return 0;
         }
 
@@ -505,6 +518,16 @@ namespace igfxDHLib
             info = DefaultColor(info.ulDeviceID);
         }
 
+        /// <summary>The display's colour as last backed up (the applied colour).</summary>
+        public void get_BackupColorInfo(ref _CUI_COLOR_INFO info)
+        {
+            Display d = Find(info.ulDeviceID);
+            if (d != null)
+            {
+                info = d.BackupColor;
+            }
+        }
+
         /// <summary>Copies every display's current colour into the backup.</summary>
         public void BackupColor()
         {
@@ -545,10 +568,20 @@ namespace igfxDHLib
         }
 
         // ---- audio ----
+        /// <summary>Audio plays on the applied configuration's external displays (HDMI, DisplayPort), in path order.</summary>
         public void get_AudioInfo(ref CUI_DISPLAY_AUDIO_INFO info)
         {
             info = audio;
-            info.dwAudioDisplayTopology = (uint[])audio.dwAudioDisplayTopology.Clone();
+            info.dwAudioDisplayNum = 0;
+            info.dwAudioDisplayTopology = new uint[3];
+            for (int i = 0; i < applied.systemTopology.dwNumOfPaths; i++)
+            {
+                Display d = Find(applied.systemTopology.pathInfo[i].dwTargetId);
+                if (d.Type == CUI_DISPLAY_TYPE.CUI_HDMI || d.Type == CUI_DISPLAY_TYPE.CUI_DP)
+                {
+                    info.dwAudioDisplayTopology[info.dwAudioDisplayNum++] = d.Id;
+                }
+            }
         }
 
         public void set_AudioInfo(ref CUI_DISPLAY_AUDIO_INFO info)
@@ -588,6 +621,9 @@ namespace igfxDHLib
         {
             Display d = Find(devId);
             _CUI_BASIC_MODE b = mode.BasicMode;
+            uint underscan = Math.Min(b.dwUnderscan, 100u);
+            b.dwHEffective = b.dwHActive * (100 - underscan) / 100;
+            b.dwVEffective = b.dwVActive * (100 - underscan) / 100;
             double clock = (double)b.dwHActive * b.dwVActive * b.dwRR * 1.2 / 1000;
             if (mode.dwFlag == 2)
             {
@@ -660,6 +696,7 @@ namespace igfxDHLib
                 {
                     paths[i].modeInfo = ModeInfoOf(d.Native, paths[i].modeInfo.wRotation);
                     Normalize(ref applied.systemTopology);
+                    OnConfigurationChanged();
                 }
             }
         }
@@ -667,7 +704,8 @@ namespace igfxDHLib
         // ---- features, wireless display, DP topology ----
         public uint get_IsFeatureSupported(CUI_FEATURE feature)
         {
-            return feature <= CUI_FEATURE.CUI_FEATURE_CHIPSET_ABOVE_BDW ? 1u : 0u;
+            // An older chipset: the audio tab offers the choice of audio source.
+            return feature < CUI_FEATURE.CUI_FEATURE_CHIPSET_ABOVE_BDW ? 1u : 0u;
         }
 
         /// <summary>Picture size of the wireless display in percent.</summary>

@@ -29,10 +29,11 @@ namespace igfxDHLib
         CUI_DISPLAY_TYPE_MIRACAST = 6
     }
 
+    /// <summary>Collage layouts; 0 is no layout (not collage), as the page's SetCollageLayout writes it.</summary>
     public enum CUI_COLLAGE_TYPE : uint
     {
-        CUI_COLLAGE_HORIZONTAL = 0,
-        CUI_COLLAGE_VERTICAL = 1
+        CUI_COLLAGE_HORIZONTAL = 1,
+        CUI_COLLAGE_VERTICAL = 2
     }
 
     public enum CUI_IMP_ORDINAL : uint

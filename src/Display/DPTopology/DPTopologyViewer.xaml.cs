@@ -23,7 +23,10 @@ namespace GfxUI.Display
         private const double MaxZoom = 2.0;
         private const double ZoomStep = 0.25;
         private readonly ObservableCollection<CNode> rootNodes = new ObservableCollection<CNode>();
+        // Applied displays that the tree holds, every display the tree holds, and the applied displays outside it.
         private readonly List<uint> appliedDisplays = new List<uint>();
+        private readonly List<uint> treeDisplays = new List<uint>();
+        private int keptDisplays;
         private bool showNames;
 
         public DPTopologyViewer()
@@ -42,10 +45,42 @@ namespace GfxUI.Display
             }
         }
 
-        /// <summary>Applies the checked displays: one as single display, two or three as extended, each at its native mode.</summary>
+        /// <summary>
+        /// Applies the checked displays at their native modes beside the applied displays that the tree does not hold,
+        /// which stay as they are: one display as single display, two or three as extended.
+        /// </summary>
         public void ApplyChanges()
         {
-            int count = m_dpTopology.activeDisplays.Count;
+            CUI_GET_CURRCONFIG_ARGS current = new CUI_GET_CURRCONFIG_ARGS();
+            DisplayConfig.GetCurrentConfig(ref current);
+            List<CUI_PATH_INFO> paths = new List<CUI_PATH_INFO>();
+            for (int i = 0; i < current.systemTopology.dwNumOfPaths; i++)
+            {
+                if (!treeDisplays.Contains(current.systemTopology.pathInfo[i].dwTargetId))
+                {
+                    paths.Add(current.systemTopology.pathInfo[i]);
+                }
+            }
+            foreach (CDisplayNode node in m_dpTopology.activeDisplays)
+            {
+                _CUI_DEVICE_INFO info = new _CUI_DEVICE_INFO();
+                DisplayConfig.GetDeviceInfo(node.DisplayId, ref info);
+                CUI_VIDEO_MODE native = info.NativeMode;
+                paths.Add(new CUI_PATH_INFO
+                {
+                    dwTargetId = node.DisplayId,
+                    modeInfo = new CUI_MODE_INFO
+                    {
+                        wSourceX = native.vmHzRes,
+                        wSourceY = native.vmVtRes,
+                        wRefreshRate = native.vmRefreshRate,
+                        wColorBPP = (ushort)(native.vmPixelDepth << 2),
+                        wRotation = 8,
+                        bIsProgressive = native.InterlaceFlag != 0 ? _CUI_SCAN_LINE_ORDER.CUI_IS_INTERLACED : _CUI_SCAN_LINE_ORDER.CUI_IS_PROGRESSIVE
+                    }
+                });
+            }
+            int count = paths.Count;
             if (count == 0 || count > Constants.MAX_DISPLAYS)
             {
                 return;
@@ -58,31 +93,18 @@ namespace GfxUI.Display
             int left = 0;
             for (int i = 0; i < count; i++)
             {
-                uint id = m_dpTopology.activeDisplays[i].DisplayId;
-                _CUI_DEVICE_INFO info = new _CUI_DEVICE_INFO();
-                DisplayConfig.GetDeviceInfo(id, ref info);
-                CUI_VIDEO_MODE native = info.NativeMode;
-                // Extended displays sit side by side, left to right in the order they were checked.
-                config.systemTopology.pathInfo[i] = new CUI_PATH_INFO
-                {
-                    dwTargetId = id,
-                    dwSourceId = (uint)i,
-                    eImpOrdinal = (CUI_IMP_ORDINAL)i,
-                    iLeft = left,
-                    iTop = 0,
-                    iRight = left + native.vmHzRes,
-                    iBottom = native.vmVtRes,
-                    modeInfo = new CUI_MODE_INFO
-                    {
-                        wSourceX = native.vmHzRes,
-                        wSourceY = native.vmVtRes,
-                        wRefreshRate = native.vmRefreshRate,
-                        wColorBPP = (ushort)(native.vmPixelDepth << 2),
-                        wRotation = 8,
-                        bIsProgressive = native.InterlaceFlag != 0 ? _CUI_SCAN_LINE_ORDER.CUI_IS_INTERLACED : _CUI_SCAN_LINE_ORDER.CUI_IS_PROGRESSIVE
-                    }
-                };
-                left += native.vmHzRes;
+                // Extended displays sit side by side, left to right: kept displays, then the checked ones in the order they were checked.
+                CUI_PATH_INFO path = paths[i];
+                bool turned = (path.modeInfo.wRotation & 5) != 0;
+                int width = turned ? path.modeInfo.wSourceY : path.modeInfo.wSourceX;
+                path.dwSourceId = (uint)i;
+                path.eImpOrdinal = (CUI_IMP_ORDINAL)i;
+                path.iLeft = left;
+                path.iTop = 0;
+                path.iRight = left + width;
+                path.iBottom = turned ? path.modeInfo.wSourceX : path.modeInfo.wSourceY;
+                config.systemTopology.pathInfo[i] = path;
+                left += width;
             }
             try
             {
@@ -166,16 +188,19 @@ namespace GfxUI.Display
 
             // Checking a node adds it to activeDisplays, so they are checked in the applied path order.
             appliedDisplays.Clear();
+            treeDisplays.Clear();
+            treeDisplays.AddRange(displays.Keys);
             for (int i = 0; i < current.systemTopology.dwNumOfPaths; i++)
             {
                 uint id = current.systemTopology.pathInfo[i].dwTargetId;
-                appliedDisplays.Add(id);
                 CDisplayNode display;
                 if (displays.TryGetValue(id, out display))
                 {
+                    appliedDisplays.Add(id);
                     display.bDisplayActive = true;
                 }
             }
+            keptDisplays = (int)current.systemTopology.dwNumOfPaths - appliedDisplays.Count;
             UpdateApplyButton();
         }
 
@@ -211,7 +236,7 @@ namespace GfxUI.Display
             UpdateApplyButton();
         }
 
-        /// <summary>Apply is enabled while 1 to 3 displays are checked and they differ from the applied ones.</summary>
+        /// <summary>Apply is enabled while the checked displays differ from the applied ones and 1 to 3 displays would be on.</summary>
         private void UpdateApplyButton()
         {
             // The page's Apply button is shared by every tab: only this tab, when shown, sets it.
@@ -225,7 +250,8 @@ namespace GfxUI.Display
             {
                 same = appliedDisplays.Contains(active[i].DisplayId);
             }
-            DisplayMainPage.UpdateButton(DisplayMainPage.applyButton, active.Count > 0 && active.Count <= Constants.MAX_DISPLAYS && !same);
+            int total = active.Count + keptDisplays;
+            DisplayMainPage.UpdateButton(DisplayMainPage.applyButton, total > 0 && total <= Constants.MAX_DISPLAYS && !same);
         }
     }
 }

@@ -76,7 +76,10 @@ namespace GfxUI.Display
                 return;
             }
             uint opMode = page._selectedConfig.systemTopology.dwOpMode;
-            if (Utils.IsHybridMode(opMode))
+            bool hybrid = Utils.IsHybridMode(opMode);
+            // The settings page shows only the hybrid warning while hybrid mode is selected, and its controls again after.
+            page.DisplaySettingsWindowInstance.HideDisplaySettingsControl(hybridMessage.Text, hybrid);
+            if (hybrid)
             {
                 ShowOnlyHybridRelatedControls();
                 return;
@@ -86,7 +89,8 @@ namespace GfxUI.Display
             extraDisplaysPanel.Visibility = NumActiveDevices > 1 ? Visibility.Visible : Visibility.Collapsed;
             layoutPanel.Visibility = Utils.IsExtendedOrCollageMode(opMode) ? Visibility.Visible : Visibility.Collapsed;
             collagePanel.Visibility = Utils.IsCollageMode(opMode) ? Visibility.Visible : Visibility.Collapsed;
-            page.UpdateIdentifyButtonStatus();
+            // Deferred: the page skips this while a mode reset runs, and a reset calls here before it ends.
+            Dispatcher.BeginInvoke(new Action(page.UpdateIdentifyButtonStatus));
         }
 
         /// <summary>Hybrid mode keeps the paths as they are: only the profile, the op modes and a warning stay.</summary>
@@ -182,9 +186,9 @@ namespace GfxUI.Display
             DisplayMainPage page = Utils.DisplayMainPageInstance();
             if (!fillingBezel && page != null)
             {
-                // Bezel edits are live in collage mode; Cancel pushes the backup values back.
+                // Bezel edits on an applied collage are live; Cancel pushes the backup values back.
                 UpdateSettingsBeforeApply();
-                if (Utils.IsCollageMode(page._selectedConfig.systemTopology.dwOpMode))
+                if (Utils.IsCollageMode(page._selectedConfig.systemTopology.dwOpMode) && Utils.IsCollageMode(page._currentConfig.systemTopology.dwOpMode))
                 {
                     GfxUI.DataHandler.IgfxDH.DataHandler.set_bezelValues(ref page._selectedConfig, 0);
                 }
@@ -202,13 +206,14 @@ namespace GfxUI.Display
             Raise(SecondaryDisplaySelectionChangedCallBack);
         }
 
-        // The page sizes the paths from NumActiveDevices here: outside single mode, None in the
-        // third slot means two displays and a display there means three.
+        // The page sizes the paths from NumActiveDevices here: single mode means one display; otherwise
+        // None in the third slot means two displays and a display there means three.
         private void ComboBoxThird_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (comboBoxThird.SelectedIndex != -1 && Utils.GetOpModeValue(opModeList.CurrentSelected()) != OPMODE.OPMODE_SINGLE)
+            if (comboBoxThird.SelectedIndex != -1)
             {
-                NumActiveDevices = Equals(comboBoxThird.SelectedItem, Utils.LoadResource("NoneDisplay")) ? 2 : 3;
+                NumActiveDevices = Utils.GetOpModeValue(opModeList.CurrentSelected()) == OPMODE.OPMODE_SINGLE ? 1
+                    : Equals(comboBoxThird.SelectedItem, Utils.LoadResource("NoneDisplay")) ? 2 : 3;
             }
             Raise(ThirdDisplaySelectionChangedCallBack);
         }

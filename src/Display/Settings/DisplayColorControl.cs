@@ -60,12 +60,16 @@ namespace GfxUI.Display
             current = Read(DisplaySettingsWindow.uiDeviceID);
         }
 
+        // Every attached display: Cancel also undoes a change on a display the applied configuration does not use.
         public void UpdateBackup()
         {
             Driver.BackupColor();
             backup.Clear();
-            foreach (uint id in Devices())
+            CUI_AVAILABLE_DISPLAYS displays = new CUI_AVAILABLE_DISPLAYS();
+            GfxUI.DataHandler.DisplayConfig.GetAvailableDevices(ref displays);
+            for (int i = 0; i < displays.dwTotalDisplays; i++)
             {
+                uint id = displays.DisplayDevices[i].ulCUIID;
                 backup[id] = Read(id);
             }
         }

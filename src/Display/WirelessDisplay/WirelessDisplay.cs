@@ -32,7 +32,10 @@ namespace GfxUI.Display
             }
         }
 
-        /// <summary>True while the slider holds a value that is not applied.</summary>
+        /// <summary>
+        /// True from an Apply that wrote a new picture size until it is kept or put back: the page
+        /// need not refresh its displays for that change.
+        /// </summary>
         public bool ValueChanged { get; set; }
 
         /// <summary>Reads the picture size from the driver into the slider and the backup.</summary>
@@ -50,8 +53,8 @@ namespace GfxUI.Display
             if (size != IgfxDH.DataHandler.get_WirelessPictureSize())
             {
                 IgfxDH.DataHandler.set_WirelessPictureSize(size);
+                ValueChanged = true;
             }
-            ValueChanged = false;
         }
 
         /// <summary>Puts the backup value back in the driver and the slider.</summary>
@@ -72,11 +75,12 @@ namespace GfxUI.Display
             ValueChanged = false;
         }
 
-        /// <summary>Apply and Cancel are enabled exactly while a change is pending.</summary>
+        /// <summary>Apply and Cancel are enabled exactly while the slider holds a value other than the backup.</summary>
         public void UpdateApplyCancelButtons()
         {
-            DisplayMainPage.UpdateButton(DisplayMainPage.applyButton, ValueChanged);
-            DisplayMainPage.UpdateButton(DisplayMainPage.cancelButton, ValueChanged);
+            bool pending = (uint)pictureSize.Value != backupValue;
+            DisplayMainPage.UpdateButton(DisplayMainPage.applyButton, pending);
+            DisplayMainPage.UpdateButton(DisplayMainPage.cancelButton, pending);
         }
 
         public void LandscapeUI()
@@ -95,7 +99,6 @@ namespace GfxUI.Display
 
         private void PictureSizeChanged(double value)
         {
-            ValueChanged = (uint)value != backupValue;
             // The page's Apply/Cancel buttons are shared by every tab: only this tab, when shown, sets them.
             if (IsVisible)
             {

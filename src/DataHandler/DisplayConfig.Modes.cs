@@ -57,11 +57,7 @@ namespace GfxUI.DataHandler
                     GraphicsMode mode = new GraphicsMode { U16HzRes = size.Key.vmHzRes, U16VtRes = size.Key.vmVtRes };
                     foreach (var rate in size.GroupBy(m => new { m.vmRefreshRate, Interlaced = m.InterlaceFlag != 0 }).OrderBy(g => g.Key.Interlaced).ThenBy(g => g.Key.vmRefreshRate))
                     {
-                        _CUI_ASPECT_OPTIONS scaling = new _CUI_ASPECT_OPTIONS();
-                        scaling.dwDeviceID = deviceId;
-                        scaling.dwOperatingMode = topology.dwOpMode;
-                        scaling.mode = rate.OrderByDescending(m => m.vmPixelDepth).First();
-                        IgfxDH.DataHandler.get_ScalingData(ref scaling);
+                        _CUI_ASPECT_OPTIONS scaling = ScalingOf(deviceId, topology.dwOpMode, rate.OrderByDescending(m => m.vmPixelDepth).First());
                         ushort depths = 0;
                         foreach (CUI_VIDEO_MODE m in rate)
                         {
@@ -111,8 +107,9 @@ namespace GfxUI.DataHandler
         /// Makes the path's mode one its display supports, for a mode change (CUI_CHANGE_MODE) and
         /// for a refresh of the mode list alike (0x1F, after the path's display changed): the
         /// resolution is kept if the display offers it and the current scaling stays if still
-        /// supported, else the display's preferred scaling is taken. A resolution the display lacks becomes its native one (else its largest); refresh rate, scan order and
-        /// depth stay when offered at that resolution. In clone/collage a new resolution goes to every path.
+        /// supported, else the display's preferred scaling is taken. A resolution the display
+        /// lacks becomes its native one (else its largest); refresh rate, scan order and depth
+        /// stay when offered at that resolution. In clone/collage a new resolution goes to every path.
         /// </summary>
         public static void UpdateSelectedConfig(uint displayIndex, ref CUI_GET_CURRCONFIG_ARGS config, uint changeFlags)
         {
@@ -139,7 +136,7 @@ namespace GfxUI.DataHandler
                     ? native : modes.OrderByDescending(m => m.vmHzRes * m.vmVtRes).First();
                 width = chosen.vmHzRes;
                 height = chosen.vmVtRes;
-                if (IsSharedSource(topology.dwOpMode))
+                if (GfxUI.Display.Utils.IsCloneOrCollageMode(topology.dwOpMode))
                 {
                     for (int i = 0; i < topology.dwNumOfPaths; i++)
                     {
@@ -177,11 +174,7 @@ namespace GfxUI.DataHandler
             info.bIsProgressive = mode.InterlaceFlag != 0 ? _CUI_SCAN_LINE_ORDER.CUI_IS_INTERLACED : _CUI_SCAN_LINE_ORDER.CUI_IS_PROGRESSIVE;
             info.wColorBPP = ColorBppOf(mode.vmPixelDepth);
 
-            _CUI_ASPECT_OPTIONS scaling = new _CUI_ASPECT_OPTIONS();
-            scaling.dwDeviceID = topology.pathInfo[index].dwTargetId;
-            scaling.dwOperatingMode = topology.dwOpMode;
-            scaling.mode = mode;
-            IgfxDH.DataHandler.get_ScalingData(ref scaling);
+            _CUI_ASPECT_OPTIONS scaling = ScalingOf(topology.pathInfo[index].dwTargetId, topology.dwOpMode, mode);
             info.systemCompensation.stCompensationCaps.wCompensation = (ushort)scaling.dwSupportedAspectOption;
             info.stPreferredCompensation.wCompensation = (ushort)scaling.dwPreferredAspectOption;
             ushort compensation = info.systemCompensation.stCurrentCompensation.wCompensation;
@@ -192,6 +185,17 @@ namespace GfxUI.DataHandler
                 info.systemCompensation.stCurrentCompensation.wCustomY = (ushort)scaling.customScalingY.dwCustomActionCurrent;
             }
             topology.pathInfo[index].modeInfo = info;
+        }
+
+        // The driver's scaling data (supported, preferred, custom) of a display at a mode.
+        private static _CUI_ASPECT_OPTIONS ScalingOf(uint deviceId, uint modeType, CUI_VIDEO_MODE mode)
+        {
+            _CUI_ASPECT_OPTIONS scaling = new _CUI_ASPECT_OPTIONS();
+            scaling.dwDeviceID = deviceId;
+            scaling.dwOperatingMode = modeType;
+            scaling.mode = mode;
+            IgfxDH.DataHandler.get_ScalingData(ref scaling);
+            return scaling;
         }
 
         // Every mode the display offers; none for an unknown display.
@@ -211,7 +215,7 @@ namespace GfxUI.DataHandler
             CUI_SYSTEM_TOPOLOGY topology = config.systemTopology;
             List<CUI_VIDEO_MODE> modes = ModesOf(topology.pathInfo[index].dwTargetId);
             int count = modes.Count;
-            if (IsSharedSource(topology.dwOpMode))
+            if (GfxUI.Display.Utils.IsCloneOrCollageMode(topology.dwOpMode))
             {
                 for (int i = 0; i < topology.dwNumOfPaths; i++)
                 {

@@ -166,7 +166,7 @@ namespace GfxUI.DataHandler
             for (int i = 0; i < displays.dwTotalDisplays; i++)
             {
                 uint id = displays.DisplayDevices[i].ulCUIID;
-                if (PathIndexOf(current.systemTopology, id) == -1 && ModesOf(id).Count == 0)
+                if (GfxUI.Display.Utils.GetDisplayIndexInCurrentConfig(id, current) == -1 && ModesOf(id).Count == 0)
                 {
                     return true;
                 }
@@ -194,28 +194,10 @@ namespace GfxUI.DataHandler
             {
                 return false;
             }
-            uint target = sel.pathInfo[IsSharedSource(sel.dwOpMode) ? 0 : deviceIndex].dwTargetId;
-            int currentIndex = PathIndexOf(current.systemTopology, target);
+            uint target = sel.pathInfo[GfxUI.Display.Utils.IsCloneOrCollageMode(sel.dwOpMode) ? 0 : deviceIndex].dwTargetId;
+            int currentIndex = GfxUI.Display.Utils.GetDisplayIndexInCurrentConfig(target, current);
             return currentIndex != -1 && (current.systemTopology.pathInfo[currentIndex].modeInfo.wRotation & 5) != 0;
         }
 
-        private static int PathIndexOf(CUI_SYSTEM_TOPOLOGY topology, uint targetId)
-        {
-            for (int i = 0; topology.pathInfo != null && i < topology.dwNumOfPaths; i++)
-            {
-                if (topology.pathInfo[i].dwTargetId == targetId)
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
-
-        // Clone and collage show one source on every display.
-        private static bool IsSharedSource(uint modeType)
-        {
-            OPMODE opmode = OpmodeFromModeType(modeType);
-            return opmode == OPMODE.OPMODE_CLONE || opmode == OPMODE.OPMODE_COLLAGE;
-        }
     }
 }

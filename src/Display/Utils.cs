@@ -376,15 +376,16 @@ namespace GfxUI.Display
         /// <summary>
         /// True when both configurations set the same mode type, collage state and displays in
         /// the same order and places; compareModes also compares each path's mode, rotation,
-        /// scaling and override. The pinned-display mask is not compared.
+        /// scaling and override (the data layer's CompareTopology). The pinned-display mask is
+        /// not compared.
         /// </summary>
         public static bool CompareConfigs(CUI_GET_CURRCONFIG_ARGS a, CUI_GET_CURRCONFIG_ARGS b, bool compareModes)
         {
             CUI_SYSTEM_TOPOLOGY x = a.systemTopology;
             CUI_SYSTEM_TOPOLOGY y = b.systemTopology;
-            if (x.dwOpMode != y.dwOpMode || x.dwNumOfPaths != y.dwNumOfPaths
-                || x.collageConfig.dwEnableCollageMode != y.collageConfig.dwEnableCollageMode
-                || x.collageConfig.dwCollageLayout != y.collageConfig.dwCollageLayout)
+            if (x.collageConfig.dwEnableCollageMode != y.collageConfig.dwEnableCollageMode
+                || x.collageConfig.dwCollageLayout != y.collageConfig.dwCollageLayout
+                || !GfxUI.DataHandler.Utils.CompareTopology(x, y, compareModes, false))
             {
                 return false;
             }
@@ -392,16 +393,7 @@ namespace GfxUI.Display
             {
                 CUI_PATH_INFO p = x.pathInfo[i];
                 CUI_PATH_INFO q = y.pathInfo[i];
-                if (p.dwTargetId != q.dwTargetId || p.iLeft != q.iLeft || p.iTop != q.iTop || p.iRight != q.iRight || p.iBottom != q.iBottom)
-                {
-                    return false;
-                }
-                CUI_MODE_INFO m = p.modeInfo;
-                CUI_MODE_INFO n = q.modeInfo;
-                if (compareModes && (m.wSourceX != n.wSourceX || m.wSourceY != n.wSourceY || m.wRefreshRate != n.wRefreshRate
-                    || m.wRotation != n.wRotation || m.wColorBPP != n.wColorBPP || m.bIsProgressive != n.bIsProgressive
-                    || !m.systemCompensation.stCurrentCompensation.Equals(n.systemCompensation.stCurrentCompensation)
-                    || p.overrideScaling != q.overrideScaling))
+                if (p.iLeft != q.iLeft || p.iTop != q.iTop || p.iRight != q.iRight || p.iBottom != q.iBottom)
                 {
                     return false;
                 }

@@ -16,8 +16,7 @@ namespace GfxUI.Display
         private readonly IntelSlider brightness = NewSlider(-100, 100);
         private readonly IntelSlider contrast = NewSlider(0, 100);
         private readonly IntelSlider gamma = NewSlider(30, 300);
-        // Colours as last applied, and colours changed since then (to set again on Apply), by display ID.
-        private readonly Dictionary<uint, _CUI_COLOR_INFO> backup = new Dictionary<uint, _CUI_COLOR_INFO>();
+        // Colours changed since the last Apply (to set again on Apply), by display ID.
         private readonly Dictionary<uint, _CUI_COLOR_INFO> changed = new Dictionary<uint, _CUI_COLOR_INFO>();
         private _CUI_COLOR_INFO current;
         private bool showing;
@@ -60,18 +59,10 @@ namespace GfxUI.Display
             current = Read(DisplaySettingsWindow.uiDeviceID);
         }
 
-        // Every attached display: Cancel also undoes a change on a display the applied configuration does not use.
+        // The driver backs up every attached display's colour.
         public void UpdateBackup()
         {
             Driver.BackupColor();
-            backup.Clear();
-            CUI_AVAILABLE_DISPLAYS displays = new CUI_AVAILABLE_DISPLAYS();
-            GfxUI.DataHandler.DisplayConfig.GetAvailableDevices(ref displays);
-            for (int i = 0; i < displays.dwTotalDisplays; i++)
-            {
-                uint id = displays.DisplayDevices[i].ulCUIID;
-                backup[id] = Read(id);
-            }
         }
 
         public void OnApplyClicked()
@@ -87,10 +78,15 @@ namespace GfxUI.Display
             changed.Clear();
         }
 
+        // Every attached display: Cancel also undoes a change on a display the applied configuration does not use.
         public void OnCancelClicked()
         {
-            foreach (_CUI_COLOR_INFO info in backup.Values)
+            CUI_AVAILABLE_DISPLAYS displays = new CUI_AVAILABLE_DISPLAYS();
+            GfxUI.DataHandler.DisplayConfig.GetAvailableDevices(ref displays);
+            for (int i = 0; i < displays.dwTotalDisplays; i++)
             {
+                _CUI_COLOR_INFO info = new _CUI_COLOR_INFO { ulDeviceID = displays.DisplayDevices[i].ulCUIID };
+                Driver.get_BackupColorInfo(ref info);
                 Write(info);
             }
             changed.Clear();

@@ -989,7 +989,6 @@ namespace GfxUI.Display
 					else if (selectedTab.Equals(Utils.LoadResource("CustomModeLabelRemove")))
 					{
 						this.tabSelection = 1;
-						this.RemoveTabSelected();
 						if (this.basicAdvOptions.CurrentSelected().Equals(this.subTabOptions[1]))
 						{
 							this.InitAdvCustomMode(device);
@@ -998,6 +997,7 @@ namespace GfxUI.Display
 						{
 							this.InitBasicCustomMode(device);
 						}
+						this.RemoveTabSelected();
 					}
 					else if (selectedTab.Equals(Utils.LoadResource("CustomModeHelp")))
 					{

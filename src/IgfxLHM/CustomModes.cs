@@ -35,8 +35,8 @@ namespace IgfxLHM
     {
         /// <summary>
         /// The effective (desktop) size is the active size less the underscan percentage. Valid
-        /// when the active size and refresh rate are within the device's limits, the effective
-        /// size is not empty and an interlaced mode is one the device supports.
+        /// when the active size and refresh rate are within the device's limits and the effective
+        /// size is not empty. The scan type is not checked: the page sets it only at add time.
         /// </summary>
         public static _CUI_BASIC_MODE GetBasicMode(_CUI_BASIC_MODE mode, uint devId)
         {
@@ -44,7 +44,7 @@ namespace IgfxLHM
             mode.dwHEffective = (uint)((ulong)mode.dwHActive * (100 - underscan) / 100);
             mode.dwVEffective = (uint)((ulong)mode.dwVActive * (100 - underscan) / 100);
             _CUI_CUSTOM_MODE_DEVICE device = GetCustomModeDevice(devId);
-            bool valid = WithinLimits(device, mode.dwHActive, mode.dwVActive, mode.dwRR, mode.bScanType)
+            bool valid = WithinLimits(device, mode.dwHActive, mode.dwVActive, mode.dwRR)
                 && mode.dwHEffective > 0 && mode.dwVEffective > 0;
             mode.bIsValid = valid ? 1u : 0u;
             return mode;
@@ -53,7 +53,8 @@ namespace IgfxLHM
         /// <summary>
         /// Totals are active + front porch + sync width + back porch; the pixel clock (kHz) is
         /// hTotal * vTotal * vertical rate / 1000 and the horizontal scan rate (Hz) pixel clock * 1000 / hTotal.
-        /// Valid within the device's limits (sizes, rate, pixel clock) with every porch and sync width set.
+        /// Valid within the device's limits (sizes, rate, pixel clock) with every porch and sync width set;
+        /// the scan type is not checked, as in GetBasicMode.
         /// </summary>
         public static CUI_ADVANCED_MODE GetAdvMode(CUI_ADVANCED_MODE mode, uint devId)
         {
@@ -62,7 +63,7 @@ namespace IgfxLHM
             mode.dwPixelClock = (uint)Math.Round((double)mode.dwHTotal * mode.dwVTotal * mode.dwVScanRate / 1000);
             mode.dwHScanRate = mode.dwHTotal == 0 ? 0 : (uint)((ulong)mode.dwPixelClock * 1000 / mode.dwHTotal);
             _CUI_CUSTOM_MODE_DEVICE device = GetCustomModeDevice(devId);
-            bool valid = WithinLimits(device, mode.dwHActive, mode.dwVActive, (uint)Math.Round(mode.dwVScanRate), mode.bScanType)
+            bool valid = WithinLimits(device, mode.dwHActive, mode.dwVActive, (uint)Math.Round(mode.dwVScanRate))
                 && mode.dwHFrontPorch > 0 && mode.dwHSyncWidth > 0 && mode.dwHBackPorch > 0
                 && mode.dwVFrontPorch > 0 && mode.dwVSyncWidth > 0 && mode.dwVBackPorch > 0
                 && (device.dwMaxPixelClock == 0 || mode.dwPixelClock <= device.dwMaxPixelClock);
@@ -115,12 +116,11 @@ namespace IgfxLHM
             }
         }
 
-        private static bool WithinLimits(_CUI_CUSTOM_MODE_DEVICE device, uint hActive, uint vActive, uint rate, int scanType)
+        private static bool WithinLimits(_CUI_CUSTOM_MODE_DEVICE device, uint hActive, uint vActive, uint rate)
         {
             return hActive >= device.dwMinHActive && hActive <= device.dwMaxHActive
                 && vActive >= device.dwMinVActive && vActive <= device.dwMaxVActive
-                && rate >= device.dwMinRR && rate <= device.dwMaxRR && rate > 0
-                && (scanType != 1 || device.bIsInterlaceSupported == 1);
+                && rate >= device.dwMinRR && rate <= device.dwMaxRR && rate > 0;
         }
     }
 }

@@ -8,6 +8,7 @@ using GfxUI.CustomControls;
 using GfxUI.DataHandler;
 using igfxDHLib;
 using MetroIntelGenericUIFramework.Common;
+using Resources;
 
 namespace GfxUI.Display
 {
@@ -166,7 +167,8 @@ namespace GfxUI.Display
                 }
                 else
                 {
-                    CDisplayNode display = new CDisplayNode { DisplayId = dpNode.dwDisplayId, DisplayName = Utils.GetDeviceDisplayStrings(dpNode.dwDisplayId), index = displays.Count };
+                    CDisplayNode display = new CDisplayNode { DisplayId = dpNode.dwDisplayId, DisplayName = Utils.GetDeviceDisplayStrings(dpNode.dwDisplayId), index = displays.Count,
+                        DisplayImageType = GfxImages.GetImageSource("Displays_icon") };
                     displays[dpNode.dwDisplayId] = display;
                     nodes[i] = display;
                 }

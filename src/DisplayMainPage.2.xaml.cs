@@ -38,9 +38,9 @@ namespace GfxUI.Display
                 this.Dispatcher.BeginInvoke(new MenuItemSelectionDelegate(MoveToPreviousMenuSelection));
                 return false;
             }
-            // The previous index is only updated when navigation is accepted, so a later revert
-            // always returns to the last tab that actually opened.
-            previousMenuSelectionIndex = selectedIndex;
+            // The previous index is not set here: MenuListSelectionChanged updates it once
+            // UpdatePage accepts the tab, so a later revert always returns to the last tab that
+            // actually opened.
             return displayMenuList.Select(menuoptions[selectedIndex]);
         }
 

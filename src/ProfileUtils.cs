@@ -35,7 +35,7 @@ namespace GfxUI
 
         /// <summary>
         /// Fills the combo with the current settings entry and the user's profiles; it is editable
-        /// so that a new profile can be named in it. selectCurrentSettings selects the first entry.
+        /// so that a new profile can be named in it.
         /// </summary>
         public static void InitializeProfileCombobox(ref ComboBox combo, bool selectCurrentSettings)
         {
@@ -49,17 +49,13 @@ namespace GfxUI
                     combo.Items.Add(name);
                 }
             }
-            if (selectCurrentSettings)
-            {
-                combo.SelectedItem = CurrentSettingsName;
-            }
         }
 
         /// <summary>
         /// Saves data under the name typed in the combo, marked as holding featureMask's data.
         /// Empty and preset names are refused; overwriting a user profile is asked first when
-        /// confirmOverwrite is set. The name joins the combo's items (and is selected when
-        /// selectSaved is set). Returns the name, or "" when nothing was saved.
+        /// confirmOverwrite is set. The name joins the combo's items. Returns the name, or "" when
+        /// nothing was saved.
         /// </summary>
         public static string Save(ref ComboBox combo, ref igfxDHLib._CUI_PROFILE_DATA data, DependencyObject owner, uint featureMask, bool confirmOverwrite, bool selectSaved)
         {
@@ -78,10 +74,6 @@ namespace GfxUI
             if (!combo.Items.Contains(name))
             {
                 combo.Items.Add(name);
-            }
-            if (selectSaved)
-            {
-                combo.SelectedItem = name;
             }
             return name;
         }

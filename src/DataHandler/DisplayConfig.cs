@@ -134,11 +134,16 @@ namespace GfxUI.DataHandler
             return info.NativeMode.vmVtRes > info.NativeMode.vmHzRes;
         }
 
-        /// <summary>True when every display of the config offers modes (in clone/collage, modes common to all).</summary>
+        /// <summary>
+        /// True when every display of the config offers modes (in clone/collage, modes common to all).
+        /// On Windows 10 and later, as the page builds its lists, a layout other than the applied one
+        /// has no mode list unless IsInactiveConfigProfileShownInWinT().
+        /// </summary>
         public static bool IsModeListAvailableForConfig(ref CUI_GET_CURRCONFIG_ARGS config)
         {
             CUI_SYSTEM_TOPOLOGY topology = config.systemTopology;
-            if (topology.dwNumOfPaths == 0 || topology.pathInfo == null)
+            if (topology.dwNumOfPaths == 0 || topology.pathInfo == null
+                || (GfxUI.Display.Utils.IsWinTOrAbove() && !IsConfigTopologySameAsCurrentTopology(ref config) && !IsInactiveConfigProfileShownInWinT()))
             {
                 return false;
             }

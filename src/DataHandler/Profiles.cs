@@ -36,8 +36,8 @@ namespace GfxUI.DataHandler
 
         /// <summary>
         /// Reads the saved profile. A name without a saved file (the current settings among them)
-        /// gets the driver's applied state: topology, colour of the attached displays (as backed up,
-        /// since colour edits reach the driver before Apply) and audio, with dwFeatureMask 1 | 2 | 8.
+        /// gets the driver's applied state: topology, the colour the driver holds now for each
+        /// display of the applied configuration and audio, with dwFeatureMask 1 | 2 | 8.
         /// </summary>
         public static void GetProfileData(string profileName, ref _CUI_PROFILE_DATA data)
         {
@@ -111,13 +111,11 @@ namespace GfxUI.DataHandler
             CUI_GET_CURRCONFIG_ARGS config = new CUI_GET_CURRCONFIG_ARGS();
             DisplayConfig.GetCurrentConfig(ref config);
             data.DisplayInfo.Topology = config.systemTopology;
-            CUI_AVAILABLE_DISPLAYS displays = new CUI_AVAILABLE_DISPLAYS();
-            DisplayConfig.GetAvailableDevices(ref displays);
             data.DisplayInfo.ColorInfo = new _CUI_COLOR_INFO[(int)_CUI_DISPLAY_INDEX.MAX_SUPPORTED_DISPLAYS];
-            for (int i = 0; i < displays.dwTotalDisplays && i < data.DisplayInfo.ColorInfo.Length; i++)
+            for (int i = 0; i < config.systemTopology.dwNumOfPaths && i < data.DisplayInfo.ColorInfo.Length; i++)
             {
-                data.DisplayInfo.ColorInfo[i].ulDeviceID = displays.DisplayDevices[i].ulCUIID;
-                IgfxDH.DataHandler.get_BackupColorInfo(ref data.DisplayInfo.ColorInfo[i]);
+                data.DisplayInfo.ColorInfo[i].ulDeviceID = config.systemTopology.pathInfo[i].dwTargetId;
+                IgfxDH.DataHandler.get_ColorInfo(ref data.DisplayInfo.ColorInfo[i]);
             }
             IgfxDH.DataHandler.get_AudioInfo(ref data.AudioInfo.DisplayAudio);
             data.Settings.dwFeatureMask = DisplayFeature | ColorFeature | AudioFeature;

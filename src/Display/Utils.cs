@@ -376,8 +376,8 @@ namespace GfxUI.Display
         /// <summary>
         /// True when both configurations set the same mode type, collage state and displays in
         /// the same order and places; compareModes also compares each path's mode, rotation,
-        /// scaling and override (the data layer's CompareTopology). The pinned-display mask is
-        /// not compared.
+        /// scaling and override (the data layer's CompareTopology) and, for collages, the bezel
+        /// correction and values. The pinned-display mask is not compared.
         /// </summary>
         public static bool CompareConfigs(CUI_GET_CURRCONFIG_ARGS a, CUI_GET_CURRCONFIG_ARGS b, bool compareModes)
         {
@@ -385,7 +385,7 @@ namespace GfxUI.Display
             CUI_SYSTEM_TOPOLOGY y = b.systemTopology;
             if (x.collageConfig.dwEnableCollageMode != y.collageConfig.dwEnableCollageMode
                 || x.collageConfig.dwCollageLayout != y.collageConfig.dwCollageLayout
-                || !GfxUI.DataHandler.Utils.CompareTopology(x, y, compareModes, false))
+                || !GfxUI.DataHandler.Utils.CompareTopology(x, y, compareModes, compareModes && IsCollageMode(x.dwOpMode)))
             {
                 return false;
             }

@@ -138,7 +138,7 @@ namespace MetroIntelGenericUIFramework.UserControls
         {
             Items = items;
             UniformGrid grid = new UniformGrid { Columns = Math.Max(1, maxItems), HorizontalAlignment = HorizontalAlignment.Left };
-            Build(grid, title, items, items == null ? -1 : items.IndexOf(selected), Notifier(callback), style == null ? null : TryFindResource(style) as Style);
+            Build(grid, title, items, items == null ? -1 : items.IndexOf(selected), Notifier(callback), null);
         }
 
         public void Select(string item)

@@ -1,4 +1,4 @@
-// Stand-in for the graphics driver's COM coclass: simulates one adapter in memory (three attached
+// Stand-in for the graphics driver's COM coclass: simulates one adapter in memory (four attached
 // displays, their modes, the applied configuration, scaling, colour, HDMI AVI info, audio, custom
 // modes, DP topology). It is not a driver.
 using System;
@@ -22,7 +22,7 @@ namespace igfxDHLib
             public CUI_VIDEO_MODE[] Modes;
             public _CUI_CUSTOM_MODE_DEVICE Limits;
             public List<_CUI_BASIC_MODE> BasicModes = new List<_CUI_BASIC_MODE>(), AdvModes = new List<_CUI_BASIC_MODE>();
-            public uint Scaling, CustomX = CustomScaleMax, CustomY = CustomScaleMax;
+            public uint CustomX = CustomScaleMax, CustomY = CustomScaleMax;
             public _CUI_COLOR_INFO Color, BackupColor;
             public CUI_AVI_INFOFRAME Avi;
             public CUI_VIDEO_MODE Native { get { return Modes[0]; } }
@@ -31,21 +31,25 @@ namespace igfxDHLib
         private readonly List<Display> displays = new List<Display>();
         private CUI_GET_CURRCONFIG_ARGS applied;
         private uint collageStatus = 1, bezelCorrection, wirelessPictureSize = 100;
-        private _CUI_BEZEL_VALUES[] bezels = new _CUI_BEZEL_VALUES[3];
+        private _CUI_BEZEL_VALUES[] bezels = new _CUI_BEZEL_VALUES[2];
         private CUI_DISPLAY_AUDIO_INFO audio;
 
         public DataHandlerClass()
         {
             _CUI_CUSTOM_MODE_TIMING_STD[] external = { _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_GTF, _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CVT,
                 _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CVT_RB, _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CEA861B, _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CUSTOM };
+            _CUI_CUSTOM_MODE_TIMING_STD[] dp = Array.FindAll(external, s => s != _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CEA861B);
             AddDisplay(0x100, CUI_DISPLAY_TYPE.CUI_INTEGRATED_DIGITAL_PANEL, 0, 1920, 1080, 40, 60, 165000,
                 new[] { _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CVT, _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CVT_RB },
                 M(1920, 1080, 60), M(1920, 1080, 48), M(1600, 900, 60), M(1366, 768, 60), M(1280, 720, 60), M(1024, 768, 60));
             AddDisplay(0x200, CUI_DISPLAY_TYPE.CUI_HDMI, 1, 4096, 2160, 24, 75, 300000, external,
                 M(1920, 1080, 60), M(1920, 1080, 50), M(1920, 1080, 30), M(1920, 1080, 60, 1), M(1920, 1080, 50, 1),
                 M(1280, 720, 60), M(1280, 720, 50), M(1024, 768, 60), M(800, 600, 60), M(720, 480, 60), M(720, 480, 60, 1));
-            AddDisplay(0x400, CUI_DISPLAY_TYPE.CUI_DP, 0, 4096, 2160, 24, 120, 540000, Array.FindAll(external, s => s != _CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CEA861B),
+            AddDisplay(0x400, CUI_DISPLAY_TYPE.CUI_DP, 0, 4096, 2160, 24, 120, 540000, dp,
                 M(2560, 1440, 60), M(1920, 1080, 60), M(1920, 1080, 50), M(1680, 1050, 60), M(1280, 720, 60), M(1024, 768, 60));
+            // A second DisplayPort monitor behind the same hub.
+            AddDisplay(0x800, CUI_DISPLAY_TYPE.CUI_DP, 0, 3840, 2160, 24, 60, 600000, dp,
+                M(3840, 2160, 60), M(3840, 2160, 30), M(2560, 1440, 60), M(1920, 1200, 60), M(1920, 1080, 60), M(1280, 720, 60));
             displays[1].Avi.dwFlags = (uint)(DisplayConfig.HDMI_AVI_FLAGS.HAF_PAR_INFO_INCLUDED | DisplayConfig.HDMI_AVI_FLAGS.HAF_Q_RANGE_INFO_INCLUDED
                 | DisplayConfig.HDMI_AVI_FLAGS.HAF_ITCONTENT_INCLUDED);
             displays[1].Avi.dwSupportedAspectRatios = (uint)_CUI_ASPECT_RATIO_OPTIONS.CUI_ASPECT_OPTION_STRETCHED;
@@ -198,7 +202,6 @@ namespace igfxDHLib
                 {
                     c = new CUI_COMPENSATION { wCompensation = (ushort)preferred, wCustomX = (ushort)d.CustomX, wCustomY = (ushort)d.CustomY };
                 }
-                d.Scaling = c.wCompensation;
                 if (c.wCompensation == Custom)
                 {
                     d.CustomX = Math.Min(c.wCustomX, CustomScaleMax);
@@ -258,6 +261,8 @@ namespace igfxDHLib
         }
 
         /// <summary>Applies config after the driver's checks (attached displays, supported mode type, supported modes).
+        /// In a layout whose displays differ from the applied one, a display given a mode it lacks gets its preferred
+        /// mode, as the system sets one; within the applied layout such a mode is refused.
         /// Returns 0 on success, else a CUIErrorCode value; on failure nothing changes.</summary>
         public uint set_CurrentConfig(ref CUI_GET_CURRCONFIG_ARGS config)
         {
@@ -270,6 +275,7 @@ namespace igfxDHLib
             {
                 return Invalid;
             }
+            bool newLayout = n != applied.systemTopology.dwNumOfPaths;
             CUI_PATH_INFO[] paths = new CUI_PATH_INFO[3];
             for (int i = 0; i < n; i++)
             {
@@ -277,16 +283,33 @@ namespace igfxDHLib
                 Display d = Find(p.dwTargetId);
                 ushort r = p.modeInfo.wRotation == 0 ? (ushort)8 : p.modeInfo.wRotation;
                 p.modeInfo.wRotation = r;
-                if (d == null || Array.Exists(paths, q => q.dwTargetId == p.dwTargetId) || (r != 1 && r != 2 && r != 4 && r != 8)
-                    || !Offers(d, VideoModeOf(p.modeInfo)))
+                newLayout |= p.dwTargetId != applied.systemTopology.pathInfo[i].dwTargetId;
+                if (d == null || Array.Exists(paths, q => q.dwTargetId == p.dwTargetId) || (r != 1 && r != 2 && r != 4 && r != 8))
                 {
                     return Invalid;
                 }
                 paths[i] = p;
             }
+            for (int i = 0; i < n; i++)
+            {
+                Display d = Find(paths[i].dwTargetId);
+                if (!Offers(d, VideoModeOf(paths[i].modeInfo)))
+                {
+                    if (!newLayout)
+                    {
+                        return Invalid;
+                    }
+                    paths[i].modeInfo = ModeInfoOf(d.Native, paths[i].modeInfo.wRotation);
+                }
+            }
             t.pathInfo = paths;
             Normalize(ref t);
             applied.systemTopology = t;
+            if (collage)
+            {
+                // A collage configuration brings its bezel correction flag and values.
+                set_bezelValues(ref config, 0);
+            }
             OnConfigurationChanged();
             return 0;
         }
@@ -416,8 +439,8 @@ namespace igfxDHLib
             _CUI_BEZEL_VALUES[] given = config.systemTopology.collageConfig.bezelValues;
             if (given != null)
             {
-                bezels = new _CUI_BEZEL_VALUES[3];
-                Array.Copy(given, bezels, Math.Min(given.Length, 3));
+                bezels = new _CUI_BEZEL_VALUES[2];
+                Array.Copy(given, bezels, Math.Min(given.Length, 2));
             }
             bezelCorrection = config.systemTopology.collageConfig.dwEnableBezelCorrection;
         }
@@ -432,22 +455,21 @@ namespace igfxDHLib
             preferred = native || !panel ? Full : Aspect;
         }
 
-        /// <summary>In: dwDeviceID and mode. Out: supported/preferred/current aspect options and custom scaling ranges.</summary>
+        /// <summary>In: dwDeviceID and mode. Out: supported and preferred aspect options and the custom scaling values.</summary>
         public void get_ScalingData(ref _CUI_ASPECT_OPTIONS options)
         {
             Display d = Find(options.dwDeviceID);
             if (d == null)
             {
-                options.dwSupportedAspectOption = options.dwPreferredAspectOption = options.dwCurrentAspectOption = 0;
+                options.dwSupportedAspectOption = options.dwPreferredAspectOption = 0;
                 return;
             }
             uint supported, preferred;
             ScalingOf(d, options.mode.vmHzRes, options.mode.vmVtRes, out supported, out preferred);
             options.dwSupportedAspectOption = supported;
             options.dwPreferredAspectOption = preferred;
-            options.dwCurrentAspectOption = d.Scaling != 0 && (d.Scaling & supported) == d.Scaling ? d.Scaling : preferred;
-            options.customScalingX = new CUI_CUSTOM_SCALING { dwCustomActionMin = 0, dwCustomActionMax = CustomScaleMax, dwCustomActionCurrent = d.CustomX };
-            options.customScalingY = new CUI_CUSTOM_SCALING { dwCustomActionMin = 0, dwCustomActionMax = CustomScaleMax, dwCustomActionCurrent = d.CustomY };
+            options.customScalingX = new CUI_CUSTOM_SCALING { dwCustomActionCurrent = d.CustomX };
+            options.customScalingY = new CUI_CUSTOM_SCALING { dwCustomActionCurrent = d.CustomY };
         }
 
         /// <summary>Same as get_ScalingData, for the mode the given configuration sets on options.dwDeviceID.</summary>
@@ -472,10 +494,6 @@ namespace igfxDHLib
             if (d == null)
             {
                 return;
-            }
-            if (data.dwCurrentAspectOption != 0)
-            {
-                d.Scaling = data.dwCurrentAspectOption;
             }
             d.CustomX = Math.Min(data.customScalingX.dwCustomActionCurrent, CustomScaleMax);
             d.CustomY = Math.Min(data.customScalingY.dwCustomActionCurrent, CustomScaleMax);
@@ -719,13 +737,15 @@ namespace igfxDHLib
             wirelessPictureSize = percent;
         }
 
+        /// <summary>A hub on the adapter's DisplayPort with the DisplayPort displays behind it.</summary>
         public void get_DPTopology(ref CUI_DP_TOPOLOGY topology)
         {
-            topology.Nodes = new[]
+            List<CUI_DP_NODE> nodes = new List<CUI_DP_NODE> { new CUI_DP_NODE { bIsBranch = 1, iParent = -1, RADAddress = new byte[] { 1 }, ucLinkCount = 1 } };
+            foreach (Display d in displays.FindAll(x => x.Type == CUI_DISPLAY_TYPE.CUI_DP))
             {
-                new CUI_DP_NODE { dwDisplayId = 0, bIsBranch = 1, iParent = -1, RADAddress = new byte[] { 1 }, ucLinkCount = 1 },
-                new CUI_DP_NODE { dwDisplayId = 0x400, bIsBranch = 0, iParent = 0, RADAddress = new byte[] { 1, 1 }, ucLinkCount = 2 }
-            };
+                nodes.Add(new CUI_DP_NODE { dwDisplayId = d.Id, iParent = 0, RADAddress = new byte[] { 1, (byte)nodes.Count }, ucLinkCount = 2 });
+            }
+            topology.Nodes = nodes.ToArray();
             topology.dwNumNodes = (uint)topology.Nodes.Length;
         }
     }

@@ -115,7 +115,6 @@ namespace igfxDHLib
         CUI_FEATURE_AUDIO = 0,
         CUI_FEATURE_DP_TOPOLOGY = 1,
         CUI_FEATURE_WIRELESS_DISPLAY = 2,
-        CUI_FEATURE_CUSTOM_RESOLUTION = 3,
         CUI_FEATURE_OVERRIDE_SCALING = 4,
         CUI_FEATURE_CHIPSET_ABOVE_BDW = 5
     }
@@ -274,8 +273,6 @@ namespace igfxDHLib
 
     public struct CUI_CUSTOM_SCALING
     {
-        public uint dwCustomActionMin;
-        public uint dwCustomActionMax;
         public uint dwCustomActionCurrent;
     }
 

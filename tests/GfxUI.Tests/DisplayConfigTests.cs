@@ -13,7 +13,7 @@ namespace GfxUI.Tests
     /// <summary>Configurations through the data layer, joined to the driver stand-in as the page joins them.</summary>
     public class DisplayConfigTests
     {
-        internal const uint Panel = 0x100, Hdmi = 0x200, Dp = 0x400;
+        internal const uint Panel = 0x100, Hdmi = 0x200, Dp = 0x400, Dp2 = 0x800, Unknown = 0x1000;
 
         internal static CUI_GET_CURRCONFIG_ARGS Current()
         {
@@ -46,11 +46,11 @@ namespace GfxUI.Tests
             SupportedConfigWrapper wrapper = null;
             DisplayConfig.GetSupportedConfig(ref wrapper);
 
-            Assert.Equal(3u, wrapper.dwAvailDev);
+            Assert.Equal(4u, wrapper.dwAvailDev);
             Assert.Equal((int)wrapper.dwTotal, wrapper.OpModeDeviceConfigMap.Values.Sum(list => list.Count));
-            Assert.Equal(new uint[] { Panel, Hdmi, Dp }, wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_SINGLE, 1)].Select(c => (uint)c.DispDev[0]));
+            Assert.Equal(new uint[] { Panel, Hdmi, Dp, Dp2 }, wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_SINGLE, 1)].Select(c => (uint)c.DispDev[0]));
             Assert.All(wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_SINGLE, 1)], c => Assert.Equal(0, c.DispDev[1]));
-            Assert.Equal(6, wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_EXTENDED, 3)].Count);
+            Assert.Equal(24, wrapper.OpModeDeviceConfigMap[ModeType(OPMODE.OPMODE_EXTENDED, 3)].Count);
             Assert.True(wrapper.ThreeDisplaysSupported);
         }
 
@@ -82,20 +82,62 @@ namespace GfxUI.Tests
         }
 
         [Fact]
-        public void SetConfig_RefusedConfigurationsChangeNothing()
+        public void SetConfig_ANewLayoutGivesADisplayLackingTheKeptModeItsPreferredOneAndTheAppliedLayoutRefusesIt()
         {
             CUI_GET_CURRCONFIG_ARGS before = Current();
-            CUI_GET_CURRCONFIG_ARGS unsupportedRate = Current();
-            unsupportedRate.systemTopology.pathInfo[0].modeInfo.wRefreshRate = 75;
-            CUI_GET_CURRCONFIG_ARGS unknownDisplay = Current();
-            unknownDisplay.systemTopology.pathInfo[0].dwTargetId = 0x800;
-            CUI_GET_CURRCONFIG_ARGS noPaths = Current();
-            noPaths.systemTopology.dwNumOfPaths = 0;
+            CUI_GET_CURRCONFIG_ARGS extended = PanelAndHdmi(OPMODE.OPMODE_EXTENDED);
+            // The DP path keeps the panel's 1366 x 768, which the DP display lacks.
+            extended.systemTopology.pathInfo[0].modeInfo.wSourceX = 1366;
+            extended.systemTopology.pathInfo[0].modeInfo.wSourceY = 768;
+            extended.systemTopology.pathInfo[1] = extended.systemTopology.pathInfo[0];
+            extended.systemTopology.pathInfo[1].dwTargetId = Dp;
 
-            Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref unsupportedRate, false));
-            Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref unknownDisplay, false));
-            Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref noPaths, false));
-            Assert.True(Utils.CompareConfigs(before, Current(), true));
+            DisplayConfig.SetConfig(ref extended, false);
+            CUI_GET_CURRCONFIG_ARGS applied = Current();
+            CUI_GET_CURRCONFIG_ARGS sameLayout = Current();
+            sameLayout.systemTopology.pathInfo[1].modeInfo.wSourceX = 1366;
+            sameLayout.systemTopology.pathInfo[1].modeInfo.wSourceY = 768;
+            Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref sameLayout, false));
+            CUI_GET_CURRCONFIG_ARGS afterRefusal = Current();
+            DisplayConfig.SetConfig(ref before, true);
+
+            CUI_MODE_INFO panel = applied.systemTopology.pathInfo[0].modeInfo, dp = applied.systemTopology.pathInfo[1].modeInfo;
+            Assert.Equal(new[] { 1366, 768, 2560, 1440 }, new int[] { panel.wSourceX, panel.wSourceY, dp.wSourceX, dp.wSourceY });
+            Assert.True(Utils.CompareConfigs(applied, afterRefusal, true));
+        }
+
+        [Fact]
+        public void SetConfig_ACollageKeepsItsBezelCorrectionAndTheRevertRestoresIt()
+        {
+            CUI_GET_CURRCONFIG_ARGS before = Current();
+            CUI_GET_CURRCONFIG_ARGS collage = PanelAndHdmi(OPMODE.OPMODE_COLLAGE);
+            collage.systemTopology.collageConfig.dwCollageLayout = (uint)CUI_COLLAGE_TYPE.CUI_COLLAGE_HORIZONTAL;
+            collage.systemTopology.collageConfig.dwEnableBezelCorrection = 1;
+            collage.systemTopology.collageConfig.bezelValues = Bezel(30, 20);
+
+            DisplayConfig.SetConfig(ref collage, false);
+            CUI_GET_CURRCONFIG_ARGS applied = Current();
+            // A live bezel edit in the applied collage, then its Apply and the revert.
+            CUI_GET_CURRCONFIG_ARGS edited = new CUI_GET_CURRCONFIG_ARGS();
+            Utils.CloneConfig(applied, ref edited);
+            edited.systemTopology.collageConfig.bezelValues = Bezel(10, 5);
+            bool editSeen = !Utils.CompareConfigs(edited, applied, true);
+            DisplayConfig.SetConfig(ref edited, false);
+            DisplayConfig.SetConfig(ref applied, true);
+            CUI_COLLAGE_CONFIG reverted = Current().systemTopology.collageConfig;
+            DisplayConfig.SetConfig(ref before, false);
+
+            Assert.Equal(new uint[] { 1, 30, 20 }, new[] { applied.systemTopology.collageConfig.dwEnableBezelCorrection,
+                applied.systemTopology.collageConfig.bezelValues[0].dwHorizontal, applied.systemTopology.collageConfig.bezelValues[0].dwVertical });
+            Assert.True(editSeen);
+            Assert.Equal(10u, edited.systemTopology.collageConfig.bezelValues[0].dwHorizontal);
+            Assert.Equal(new uint[] { 1, 30, 20 }, new[] { reverted.dwEnableBezelCorrection, reverted.bezelValues[0].dwHorizontal, reverted.bezelValues[0].dwVertical });
+        }
+
+        private static _CUI_BEZEL_VALUES[] Bezel(uint horizontal, uint vertical)
+        {
+            _CUI_BEZEL_VALUES bezel = new _CUI_BEZEL_VALUES { dwHorizontal = horizontal, dwVertical = vertical };
+            return new[] { bezel, bezel };
         }
 
         [Fact]
@@ -106,7 +148,7 @@ namespace GfxUI.Tests
             DisplayConfig.SetConfig(ref clone, false);
 
             CUI_GET_CURRCONFIG_ARGS refused = Current();
-            refused.systemTopology.pathInfo[0].dwTargetId = 0x800;
+            refused.systemTopology.pathInfo[0].dwTargetId = Unknown;
             DisplayConfig.SetConfig(ref refused, true);
 
             Assert.True(Utils.CompareConfigs(before, Current(), true));

@@ -45,19 +45,53 @@ namespace GfxUI.Tests
         public void Profiles_AnUnknownProfileIsNotAUserProfileAndReadsTheCurrentSettings()
         {
             Profiles.ProfileFolder = Path.Combine(Path.GetTempPath(), "GfxUI.Tests." + Guid.NewGuid().ToString("N"));
+            _CUI_COLOR_INFO colour = new _CUI_COLOR_INFO { ulDeviceID = DisplayConfigTests.Panel };
+            IgfxDH.DataHandler.get_ColorInfo(ref colour);
             try
             {
+                // A colour edit reaches the driver before Apply; the driver's backup keeps the old colour.
+                _CUI_COLOR_INFO edited = colour;
+                edited.iBrightness += 25;
+                IgfxDH.DataHandler.set_ColorInfo(ref edited);
                 _CUI_PROFILE_DATA unknown = new _CUI_PROFILE_DATA();
                 Profiles.GetProfileData("Nobody's", ref unknown);
 
                 Assert.False(ProfileUtils.IsUserProfile("Nobody's"));
                 Assert.Equal(DisplayConfigTests.Current().systemTopology.pathInfo[0].dwTargetId, unknown.DisplayInfo.Topology.pathInfo[0].dwTargetId);
                 Assert.Equal(3, unknown.DisplayInfo.ColorInfo.Length);
+                Assert.Contains(edited, unknown.DisplayInfo.ColorInfo);
             }
             finally
             {
+                IgfxDH.DataHandler.set_ColorInfo(ref colour);
                 Profiles.ProfileFolder = null;
             }
+        }
+
+        [Fact]
+        public void DisplayAudio_ThreeExternalDisplaysAreThreeAudioDisplays()
+        {
+            CUI_GET_CURRCONFIG_ARGS before = DisplayConfigTests.Current();
+            CUI_GET_CURRCONFIG_ARGS external = new CUI_GET_CURRCONFIG_ARGS();
+            GfxUI.Display.Utils.CloneConfig(before, ref external);
+            uint[] displays = { DisplayConfigTests.Hdmi, DisplayConfigTests.Dp, DisplayConfigTests.Dp2 };
+            for (int i = 0; i < displays.Length; i++)
+            {
+                external.systemTopology.pathInfo[i] = before.systemTopology.pathInfo[0];
+                external.systemTopology.pathInfo[i].dwTargetId = displays[i];
+            }
+            external.systemTopology.dwNumOfPaths = 3;
+            external.systemTopology.dwOpMode = DisplayConfigTests.ModeType(OPMODE.OPMODE_EXTENDED, 3);
+            DisplayAudio panelOnly = new DisplayAudio();
+            panelOnly.GetDisplayAudioinfo();
+
+            DisplayConfig.SetConfig(ref external, false);
+            DisplayAudio audio = new DisplayAudio();
+            audio.GetDisplayAudioinfo();
+            DisplayConfig.SetConfig(ref before, true);
+
+            Assert.Equal(0u, panelOnly.GetAudioDisplayNum());
+            Assert.Equal(3u, audio.GetAudioDisplayNum());
         }
 
         [Fact]

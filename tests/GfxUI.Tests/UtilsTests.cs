@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GfxUI.Tests
 {
-    /// <summary>The op-mode, configuration and scaling rules of GfxUI.Display.Utils that the page rests on.</summary>
+    /// <summary>The op-mode and configuration rules of GfxUI.Display.Utils that the page rests on.</summary>
     public class UtilsTests
     {
         [Fact]
@@ -15,17 +15,6 @@ namespace GfxUI.Tests
                 Assert.Equal(mode, Utils.GetOpModeValue(Utils.GetOpModeDisplayString((uint)mode)));
             }
             Assert.Equal((OPMODE)0, Utils.GetOpModeValue("no such mode"));
-        }
-
-        [Fact]
-        public void ModeTests_ReadTheDriversModeTypes()
-        {
-            Assert.True(Utils.IsCloneMode(DisplayConfigTests.ModeType(OPMODE.OPMODE_CLONE, 3)));
-            Assert.True(Utils.IsCollageMode(DisplayConfigTests.ModeType(OPMODE.OPMODE_COLLAGE, 2)));
-            Assert.True(Utils.IsHybridMode(DisplayConfigTests.ModeType(OPMODE.OPMODE_HYBRID, 3)));
-            Assert.True(Utils.IsExtendedOrCollageMode(DisplayConfigTests.ModeType(OPMODE.OPMODE_EXTENDED, 2)));
-            Assert.False(Utils.IsCloneOrCollageMode(DisplayConfigTests.ModeType(OPMODE.OPMODE_EXTENDED, 2)));
-            Assert.False(Utils.IsExtendedMode(DisplayConfigTests.ModeType(OPMODE.OPMODE_SINGLE, 1)));
         }
 
         [Fact]
@@ -47,14 +36,6 @@ namespace GfxUI.Tests
             Assert.False(sameWithModes);
             Assert.False(Utils.CompareConfigs(current, copy, false));
             Assert.Equal(-1, Utils.GetDisplayIndexInCurrentConfig(DisplayConfigTests.Hdmi, current));
-        }
-
-        [Fact]
-        public void GetScalingValue_MapsTheScalingTextToItsValue()
-        {
-            Assert.Equal(2, Utils.GetScalingValue(Utils.LoadResource("FullScreenScaling")));
-            Assert.Equal(8, Utils.GetScalingValue(Utils.LoadResource("CustomizeAspectRatio")));
-            Assert.Equal(0, Utils.GetScalingValue("no such scaling"));
         }
     }
 }

@@ -145,7 +145,7 @@ namespace GfxUI.Display
 
             // Records the count after the add or remove above.
             lastSelectedNumPaths = _selectedConfig.systemTopology.dwNumOfPaths;
-            _selectedConfig.systemTopology.dwOpMode = (uint)IgfxDH.DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), GetSelectedNumberOfDisplays(), (CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
+            _selectedConfig.systemTopology.dwOpMode = (uint)IgfxDH.DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), _selectedConfig.systemTopology.dwNumOfPaths, (CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
 
             UpdatePinnedState(_selectedConfig.systemTopology.dwNumOfPaths, false);
             // After the count dropped below three there is no third path to assign. Every path is

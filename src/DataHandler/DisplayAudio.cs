@@ -3,7 +3,7 @@ using igfxDHLib;
 
 namespace GfxUI.DataHandler
 {
-    /// <summary>The audio tab's state: a working copy read from the driver and a backup of it.</summary>
+    /// <summary>The audio tab's state: a working copy read from the driver and a backup of the driver's state.</summary>
     public class DisplayAudio
     {
         /// <summary>Audio source: one stream to every display (clone) or one per display (independent).</summary>
@@ -30,9 +30,11 @@ namespace GfxUI.DataHandler
             info = Copy(info);
         }
 
+        /// <summary>Backs up the audio state that the driver holds, not edits of the working copy that were not sent.</summary>
         public void BackupDisplayAudioinfo()
         {
-            backup = Copy(info);
+            IgfxDH.DataHandler.get_AudioInfo(ref backup);
+            backup = Copy(backup);
         }
 
         public void SetDisplayAudioinfo()

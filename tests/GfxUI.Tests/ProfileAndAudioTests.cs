@@ -105,6 +105,9 @@ namespace GfxUI.Tests
 
             audio.SetAudioConfig(original == (int)DisplayAudio.AUDIO_CONFIG.CLONE ? (int)DisplayAudio.AUDIO_CONFIG.INDEPENDENT : (int)DisplayAudio.AUDIO_CONFIG.CLONE);
             bool sameAfterChange = audio.CompareWithBackUp();
+            // An edit not sent to the driver is not taken into the backup.
+            audio.BackupDisplayAudioinfo();
+            bool sameAfterBackup = audio.CompareWithBackUp();
             audio.SetDisplayAudioinfo();
             DisplayAudio written = new DisplayAudio();
             written.GetDisplayAudioinfo();
@@ -114,6 +117,7 @@ namespace GfxUI.Tests
 
             Assert.True(sameAtStart);
             Assert.False(sameAfterChange);
+            Assert.False(sameAfterBackup);
             Assert.NotEqual(original, written.GetDisplayAudioConfig());
             Assert.Equal(original, restored.GetDisplayAudioConfig());
         }

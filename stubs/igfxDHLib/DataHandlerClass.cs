@@ -262,7 +262,9 @@ namespace igfxDHLib
 
         /// <summary>Applies config after the driver's checks (attached displays, supported mode type, supported modes).
         /// In a layout whose displays differ from the applied one, a display given a mode it lacks gets its preferred
-        /// mode, as the system sets one; within the applied layout such a mode is refused.
+        /// mode, as the system sets one; in a clone or collage every path then gets the first mode, in the first path's
+        /// display's list, that all its displays offer (refused when there is none). Within the applied layout such a
+        /// mode is refused. A configuration that carries bezel values brings the bezel flag and values.
         /// Returns 0 on success, else a CUIErrorCode value; on failure nothing changes.</summary>
         public uint set_CurrentConfig(ref CUI_GET_CURRCONFIG_ARGS config)
         {
@@ -290,6 +292,7 @@ namespace igfxDHLib
                 }
                 paths[i] = p;
             }
+            bool shared = collage || t.dwOpMode == Clone2 || t.dwOpMode == Clone3;
             for (int i = 0; i < n; i++)
             {
                 Display d = Find(paths[i].dwTargetId);
@@ -299,15 +302,35 @@ namespace igfxDHLib
                     {
                         return Invalid;
                     }
+                    if (shared)
+                    {
+                        // The paths share one source: every path gets the first mode of the first display that all offer.
+                        List<Display> all = new List<Display>();
+                        for (int j = 0; j < n; j++)
+                        {
+                            all.Add(Find(paths[j].dwTargetId));
+                        }
+                        List<CUI_VIDEO_MODE> first = AllModes(all[0]);
+                        int k = first.FindIndex(m => all.TrueForAll(x => Offers(x, m)));
+                        if (k < 0)
+                        {
+                            return Invalid;
+                        }
+                        for (int j = 0; j < n; j++)
+                        {
+                            paths[j].modeInfo = ModeInfoOf(first[k], paths[j].modeInfo.wRotation);
+                        }
+                        break;
+                    }
                     paths[i].modeInfo = ModeInfoOf(d.Native, paths[i].modeInfo.wRotation);
                 }
             }
             t.pathInfo = paths;
             Normalize(ref t);
             applied.systemTopology = t;
-            if (collage)
+            if (config.systemTopology.collageConfig.bezelValues != null)
             {
-                // A collage configuration brings its bezel correction flag and values.
+                // A configuration that carries bezel values brings its bezel correction flag and values.
                 set_bezelValues(ref config, 0);
             }
             OnConfigurationChanged();

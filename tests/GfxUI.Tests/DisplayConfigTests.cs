@@ -99,11 +99,20 @@ namespace GfxUI.Tests
             sameLayout.systemTopology.pathInfo[1].modeInfo.wSourceY = 768;
             Assert.Throws<InvalidOperationException>(() => DisplayConfig.SetConfig(ref sameLayout, false));
             CUI_GET_CURRCONFIG_ARGS afterRefusal = Current();
+            // A new clone whose second display (Dp2) lacks the kept 1366 x 768: both paths get one mode.
+            CUI_GET_CURRCONFIG_ARGS clone = Current();
+            clone.systemTopology.dwOpMode = ModeType(OPMODE.OPMODE_CLONE, 2);
+            clone.systemTopology.pathInfo[1] = clone.systemTopology.pathInfo[0];
+            clone.systemTopology.pathInfo[1].dwTargetId = Dp2;
+            DisplayConfig.SetConfig(ref clone, false);
+            CUI_SYSTEM_TOPOLOGY cloned = Current().systemTopology;
             DisplayConfig.SetConfig(ref before, true);
 
             CUI_MODE_INFO panel = applied.systemTopology.pathInfo[0].modeInfo, dp = applied.systemTopology.pathInfo[1].modeInfo;
             Assert.Equal(new[] { 1366, 768, 2560, 1440 }, new int[] { panel.wSourceX, panel.wSourceY, dp.wSourceX, dp.wSourceY });
             Assert.True(Utils.CompareConfigs(applied, afterRefusal, true));
+            Assert.Equal(new[] { 1920, 1080, 1920, 1080 }, new int[] { cloned.pathInfo[0].modeInfo.wSourceX, cloned.pathInfo[0].modeInfo.wSourceY,
+                cloned.pathInfo[1].modeInfo.wSourceX, cloned.pathInfo[1].modeInfo.wSourceY });
         }
 
         [Fact]
@@ -125,13 +134,17 @@ namespace GfxUI.Tests
             DisplayConfig.SetConfig(ref edited, false);
             DisplayConfig.SetConfig(ref applied, true);
             CUI_COLLAGE_CONFIG reverted = Current().systemTopology.collageConfig;
+            // The configuration from before the collage brings back its bezel state (off).
             DisplayConfig.SetConfig(ref before, false);
+            CUI_COLLAGE_CONFIG restored = Current().systemTopology.collageConfig;
 
             Assert.Equal(new uint[] { 1, 30, 20 }, new[] { applied.systemTopology.collageConfig.dwEnableBezelCorrection,
                 applied.systemTopology.collageConfig.bezelValues[0].dwHorizontal, applied.systemTopology.collageConfig.bezelValues[0].dwVertical });
             Assert.True(editSeen);
             Assert.Equal(10u, edited.systemTopology.collageConfig.bezelValues[0].dwHorizontal);
             Assert.Equal(new uint[] { 1, 30, 20 }, new[] { reverted.dwEnableBezelCorrection, reverted.bezelValues[0].dwHorizontal, reverted.bezelValues[0].dwVertical });
+            Assert.Equal(new uint[] { 0, before.systemTopology.collageConfig.bezelValues[0].dwHorizontal, before.systemTopology.collageConfig.bezelValues[0].dwVertical },
+                new[] { restored.dwEnableBezelCorrection, restored.bezelValues[0].dwHorizontal, restored.bezelValues[0].dwVertical });
         }
 
         private static _CUI_BEZEL_VALUES[] Bezel(uint horizontal, uint vertical)

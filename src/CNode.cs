@@ -83,7 +83,7 @@ namespace GfxUI.Display
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private void OnPropertyChanged(string propertyName)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
@@ -131,8 +131,8 @@ namespace GfxUI.Display
           
         /// <summary>
         /// Hides CNode's event. Because this class lists INotifyPropertyChanged again, interface
-        /// subscribers such as WPF bindings get this event, while CNode's own setters (isBridge,
-        /// DisplayImageType) raise the base event, which neither they nor ActiveStatusChanged hear.
+        /// subscribers such as WPF bindings get this event; CNode's own setters (isBridge,
+        /// DisplayImageType) reach it too, through the OnPropertyChanged override.
         /// </summary>
         public new event PropertyChangedEventHandler PropertyChanged;
 
@@ -177,7 +177,7 @@ namespace GfxUI.Display
                 //Do nothing leave it as it is
             }
         }        
-       private void OnPropertyChanged(string propertyName)
+       protected override void OnPropertyChanged(string propertyName)
        {
            if (PropertyChanged != null)
                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));

@@ -288,11 +288,11 @@ namespace GfxUI.Display
 					}
 					else
 					{
-						// On devices without basic support, the view is forced back to the first
+						// On devices without basic support, the view is forced to the Advanced
 						// sub-tab before the switch is hidden.
-						if (this.basicAdvOptions.CurrentSelected().Equals(this.subTabOptions[1]))
+						if (this.basicAdvOptions.CurrentSelected().Equals(this.subTabOptions[0]))
 						{
-							this.basicAdvOptions.Select(this.subTabOptions[0]);
+							this.basicAdvOptions.Select(this.subTabOptions[1]);
 						}
 						this.basicAdvOptions.Visibility = Visibility.Collapsed;
 					}
@@ -1780,7 +1780,7 @@ namespace GfxUI.Display
 		{
 			// The index comes from basicadvModesList, so it also indexes BasicMode.AddedModes.
 			int advancedModeIndex = this.GetAdvancedModeIndex(this.comboRemoveMode.SelectedItem as string);
-			if (-1 != advancedModeIndex && advancedModeIndex < this.comboRemoveMode.Items.Count)
+			if (-1 != advancedModeIndex && advancedModeIndex < this.customModesData.BasicMode.AddedModes.Count)
 			{
 				this.customModesData.AdvMode.BasicMode = this.customModesData.BasicMode.AddedModes[advancedModeIndex];
 				this.customModesData.BasicMode.RemoveModes.Clear();

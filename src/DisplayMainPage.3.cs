@@ -102,9 +102,9 @@ namespace GfxUI.Display
                 landscapeNavEffect.Source = global::Resources.GfxImages.GetImageSource("Navigation_Menu_effect");
                 // The startup flags pick the first menu entry to show. The DP topology entry is
                 // used only when it exists in the menu.
-                if (MainWindow.bMultipledisplayonly)
+                if (MainWindow.bMultipledisplayonly && menuoptions.Contains(multipleDisplaysString))
                 {
-                    MenuSelectionChanged(2);
+                    MenuSelectionChanged(menuoptions.IndexOf(multipleDisplaysString));
                 }
                 else if (MainWindow.bDpTopologyonly && menuoptions.Contains(DPTopologyString))
                 {

@@ -224,6 +224,7 @@ namespace GfxUI.Display {
                 DataHandler.DisplayConfig.GetCollageEnableStatus(ref enableCollageMode);
                 if (!enableCollageMode) {
                     MultipleDisplaysWindowInstance.OnConfigurationChanged();
+                    this._isResetModeInProgress = false;
                     return;
                 }
             }
@@ -571,6 +572,7 @@ namespace GfxUI.Display {
                     UpdateApplyCancelSaveButtons(true);
                 }
             } catch (Exception) {
+                this._isOpModeChangeInProgress = false;
             }
         }
 
@@ -741,7 +743,7 @@ namespace GfxUI.Display {
             // ordered pairs. If the map holds 6 configs, every unique selection is supported and
             // nothing needs correcting.
             if (_isValidConfigs) {    // check if na to na and current till at least one configuration is active is not required
-                if (SupportedConfig.OpModeDeviceConfigMap[_selectedConfig.systemTopology.dwOpMode].Count
+                if (SupportedConfig.OpModeDeviceConfigMap.ContainsKey(_selectedConfig.systemTopology.dwOpMode) && SupportedConfig.OpModeDeviceConfigMap[_selectedConfig.systemTopology.dwOpMode].Count
                     == MathUtils.NumberOfPermutations(SupportedConfig.dwAvailDev, _selectedConfig.systemTopology.dwNumOfPaths)) {
                     return validSelection;
                 } else if (numSelectedDevs != _selectedConfig.systemTopology.dwNumOfPaths) {
@@ -750,8 +752,9 @@ namespace GfxUI.Display {
             }
 
             bool applyCurrentSettings = false;
-            List<igfxDHLib.CUI_DEVICE_CONFIG> tempDevConfigs = new List<igfxDHLib.CUI_DEVICE_CONFIG>(this.SupportedConfig.OpModeDeviceConfigMap[this._selectedConfig.systemTopology.dwOpMode]);
+            List<igfxDHLib.CUI_DEVICE_CONFIG> tempDevConfigs = new List<igfxDHLib.CUI_DEVICE_CONFIG>();
             if (this.SupportedConfig.OpModeDeviceConfigMap.ContainsKey(this._selectedConfig.systemTopology.dwOpMode)) {
+                tempDevConfigs.AddRange(this.SupportedConfig.OpModeDeviceConfigMap[this._selectedConfig.systemTopology.dwOpMode]);
                 // Exact match leaves the selection as it is. Otherwise, configs with a different
                 // device at the changed slot are dropped, so the user's own choice is kept.
                 // Count-- keeps the index on the element that shifted in after RemoveAt.

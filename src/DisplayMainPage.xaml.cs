@@ -145,6 +145,7 @@ namespace GfxUI.Display
 
 			Utils.PopulateDeviceSerialList();
 			CreateHeaderMenu();
+			previousMenuSelectionItem = displayMenuList.CurrentSelected();
 
 			_deviceOptions = new[] { _primaryDeviceOptions, _secondaryDeviceOptions, _thirdDeviceOptions };
 
@@ -288,12 +289,10 @@ namespace GfxUI.Display
 			}
 
 			//recreate the menu
-			if (MainWindow.bMultipledisplayonly)
+			if (MainWindow.bMultipledisplayonly && menuoptions.Contains(multipleDisplaysString))
 			{
-				// This picks the third entry by position, which is Multiple Displays only when
-				// General and Colour were both added first; it needs at least three entries.
 				this.displayMenuList.Init(menuoptions,
-										  menuoptions[2],
+										  multipleDisplaysString,
 										  MenuListSelectionChanged,
 										  (int)AppConstants.MenuListControlWidth.VeryNarrow);
 			}
@@ -374,8 +373,6 @@ namespace GfxUI.Display
 					UpdateButton(applyButton, false);
 				}
 
-				// Throws if no tab has been selected yet, since previousMenuSelectionItem is set
-				// only after a successful selection.
 				if (!previousMenuSelectionItem.Equals(DPTopologyString))
 				{
 					// Deferred at background priority so the reselection runs after the collection

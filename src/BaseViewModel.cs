@@ -8,7 +8,7 @@ namespace GfxUI.Display
     /// <summary>
     /// Method for propagating an event to all subscribers of the PropertyChanged event.
     /// </summary>
-    protected virtual void NotifyPropertyChanged(string imagesource)
+    protected virtual void NotifyPropertyChanged(string propertyName)
     {
       // Copying the handler to a local first means a subscriber removed on another thread between
       // the null check and the call cannot cause a null reference.
@@ -16,7 +16,7 @@ namespace GfxUI.Display
       if (changedEventHandler == null)
         return;
       // The parameter is passed through as the changed property's name.
-      changedEventHandler((object) this, new PropertyChangedEventArgs(imagesource));
+      changedEventHandler(this, new PropertyChangedEventArgs(propertyName));
     }
 
     /// <summary>

@@ -142,14 +142,14 @@ namespace GfxUI.Display
             {
                 // If this node is not a CDisplayNode the cast throws, and the catch below leaves
                 // activeDisplays untouched.
-                CDisplayNode removeIndex = (CDisplayNode)sender;
+                CDisplayNode displayNode = (CDisplayNode)sender;
 
-                if (removeIndex != null)
+                if (displayNode != null)
                 { 
                      
                     if(this.bDisplayActive)
                     {
-                        DPTopologyViewer.m_dpTopology.activeDisplays.Add(removeIndex);
+                        DPTopologyViewer.m_dpTopology.activeDisplays.Add(displayNode);
                     }
                     else                   
                     {
@@ -158,7 +158,7 @@ namespace GfxUI.Display
                         // passes the node itself.
                         foreach (CDisplayNode child in DPTopologyViewer.m_dpTopology.activeDisplays)
                         {
-                            if (child.index == removeIndex.index)
+                            if (child.index == displayNode.index)
                             {
                                 found = true;
                                 break;
@@ -167,7 +167,7 @@ namespace GfxUI.Display
 
                         if (found && !this.bDisplayActive)
                         {
-                            DPTopologyViewer.m_dpTopology.activeDisplays.Remove(removeIndex);
+                            DPTopologyViewer.m_dpTopology.activeDisplays.Remove(displayNode);
                         }
                     }
                 }

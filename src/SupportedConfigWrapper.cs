@@ -25,8 +25,8 @@ namespace GfxUI.Display
                 dCfg.dwOperatingMode = supportedConfig.DeviceConfig[i].dwOperatingMode;
                 // Exactly three display slots are copied, so each source entry must have at least
                 // three.
-                dCfg.DispDev = new ushort[3];
-                for (uint j = 0; j < 3; j++)
+                dCfg.DispDev = new ushort[Constants.MAX_DISPLAYS];
+                for (uint j = 0; j < Constants.MAX_DISPLAYS; j++)
                 {
                     dCfg.DispDev[j] = supportedConfig.DeviceConfig[i].DispDev[j];
                 }

@@ -684,11 +684,11 @@ namespace GfxUI.Display
                 {
                     audPolicyRetVal = cuiDisplayAudio.GetAudioPolicyforClone(); // Clone - as single source
 
-                    if (null != radioButtonSelectAudioInput && 1 == audPolicyRetVal)
+                    if (null != radioButtonSelectAudioInput && (int)DisplayAudio.AUDIO_CONFIG.CLONE == audPolicyRetVal)
                     {
                         radioButtonSelectAudioInput.Select(Utils.LoadResource("AudioClone"));
                     }
-                    else if (null != radioButtonSelectAudioInput && 2 == audPolicyRetVal)
+                    else if (null != radioButtonSelectAudioInput && (int)DisplayAudio.AUDIO_CONFIG.INDEPENDENT == audPolicyRetVal)
                     {
                         radioButtonSelectAudioInput.Select(Utils.LoadResource("AudioIndependent"));
                     }
@@ -701,11 +701,11 @@ namespace GfxUI.Display
                     {
                         audPolicyRetVal = cuiDisplayAudio.GetAudioPolicyforEDS(); // Clone
 
-                        if (null != radioButtonSelectAudioInput && 1 == audPolicyRetVal)
+                        if (null != radioButtonSelectAudioInput && (int)DisplayAudio.AUDIO_CONFIG.CLONE == audPolicyRetVal)
                         {
                             radioButtonSelectAudioInput.Select(Utils.LoadResource("AudioClone"));
                         }
-                        else if (null != radioButtonSelectAudioInput && 2 == audPolicyRetVal)
+                        else if (null != radioButtonSelectAudioInput && (int)DisplayAudio.AUDIO_CONFIG.INDEPENDENT == audPolicyRetVal)
                         {
                             radioButtonSelectAudioInput.Select(Utils.LoadResource("AudioIndependent"));
                         }

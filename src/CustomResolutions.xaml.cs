@@ -68,7 +68,7 @@ namespace GfxUI.Display
 		{
 			this.InitializeComponent();
 			this.comboCustomMode.SetCurrentValue(ScrollViewer.PanningModeProperty, PanningMode.VerticalOnly);
-			this.imageSelectedDisplay.Source = (ImageSource)GfxImages.GetImageSource("Displays_icon");
+			this.imageSelectedDisplay.Source = GfxImages.GetImageSource("Displays_icon");
 			base.DataContext = this;
 			this.currConfig = default(CUI_GET_CURRCONFIG_ARGS);
 			this.customModeInterlacedItems = new ObservableCollection<string>
@@ -946,12 +946,10 @@ namespace GfxUI.Display
 						if (!this.comboRemoveMode.Items.Contains(text))
 						{
 							this.comboRemoveMode.Items.Add(text);
-							TextBlock textBlock = this.listModesBasic;
-							textBlock.Text += text;
-							textBlock.Text += "\n";
-							textBlock = this.listModesAdv;
-							textBlock.Text += text;
-							textBlock.Text += "\n";
+							this.listModesBasic.Text += text;
+							this.listModesBasic.Text += "\n";
+							this.listModesAdv.Text += text;
+							this.listModesAdv.Text += "\n";
 						}
 						// Appended for every mode, duplicates included. The index of a string here
 						// is the index of that mode in BasicMode.AddedModes.
@@ -1016,7 +1014,7 @@ namespace GfxUI.Display
 					// The device is queried again to get a current bSupported value. The entry
 					// cached in DevList is not used for this check.
 					device = CCustomModeApp.GetCustomModeDevice(device.devId);
-					if (device.bSupported != 1)
+					if (device.bSupported != CUSTOM_RES_SUPPORT)
 					{
 						this.NoCustomResSupportMessage.Visibility = Visibility.Visible;
 						this.txtNoCustomResSupportMessage.Text = Utils.LoadResource("CustomResolutionNotSupported");
@@ -1265,7 +1263,7 @@ namespace GfxUI.Display
 					return;
 				}
 			}
-			this.GetErrorMessage(this.addBasicMode.ErrorInfo.extendedError);
+			this.ShowErrorMessage(this.addBasicMode.ErrorInfo.extendedError);
 		}
 
 		private void PostMsgToCUI()
@@ -1390,13 +1388,13 @@ namespace GfxUI.Display
 								return;
 							}
 						}
-						this.GetErrorMessage(addAdvMode.ErrorInfo.extendedError);
+						this.ShowErrorMessage(addAdvMode.ErrorInfo.extendedError);
 					}
 				}
 				else
 				{
 					string text = Utils.LoadResource("CustomModeWarningMfr_1") + Utils.LoadResource("CustomModeWarningMfr_2");
-					GfxMessageBoxResult gfxMessageBoxResult = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, text, Settings.GetAppName(), GfxMessageBoxImage.Exclamation_Triangle, GfxMessageBoxButton.OK, new List<string>
+					GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, text, Settings.GetAppName(), GfxMessageBoxImage.Exclamation_Triangle, GfxMessageBoxButton.OK, new List<string>
 					{
 						Utils.LoadResource("OK")
 					}, false, 0, string.Empty);
@@ -1437,28 +1435,27 @@ namespace GfxUI.Display
 					text = Utils.LoadResource("CustomModeWarningMsgAdv") + Utils.LoadResource("Overwrite?");
 				}
 			}
-			GfxMessageBoxResult result = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, text, Settings.GetAppName(), GfxMessageBoxImage.Exclamation_Triangle, GfxMessageBoxButton.YesNo, new List<string>
+			return GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, text, Settings.GetAppName(), GfxMessageBoxImage.Exclamation_Triangle, GfxMessageBoxButton.YesNo, new List<string>
 			{
 				Utils.LoadResource("Yes"),
 				Utils.LoadResource("No")
 			}, false, 0, string.Empty);
-			return result;
 		}
 
-		private void GetErrorMessage(CUIErrorCode errorInfo)
+		private void ShowErrorMessage(CUIErrorCode errorCode)
 		{
 			string text = "";
 			// Monitor-range and panel-filter failures share the manufacturer warning. Any code not
 			// listed here gets the generic error text.
-			if (CUIErrorCode.CUI_MODE_OUT_OF_MONITOR_RANGE == errorInfo || CUIErrorCode.CUI_PANEL_INDUCED_FILTER == errorInfo)
+			if (CUIErrorCode.CUI_MODE_OUT_OF_MONITOR_RANGE == errorCode || CUIErrorCode.CUI_PANEL_INDUCED_FILTER == errorCode)
 			{
 				text = Utils.LoadResource("CustomModeWarningMfr_1") + Utils.LoadResource("CustomModeWarningMfr_2");
 			}
-			else if (CUIErrorCode.CUI_MODE_OUT_OF_BANDWIDTH_RANGE == errorInfo)
+			else if (CUIErrorCode.CUI_MODE_OUT_OF_BANDWIDTH_RANGE == errorCode)
 			{
 				text = Utils.LoadResource("CustomModeWarningBW");
 			}
-			else if (CUIErrorCode.CUI_MODE_OUT_OF_MEMORY_RANGE == errorInfo)
+			else if (CUIErrorCode.CUI_MODE_OUT_OF_MEMORY_RANGE == errorCode)
 			{
 				text = Utils.LoadResource("CustomModeWarningMem");
 			}
@@ -1643,7 +1640,7 @@ namespace GfxUI.Display
 			{
 				// The current configuration is re-read after removal, before the lists are
 				// rebuilt.
-				uint currentConfig = IgfxDH.DataHandler.get_CurrentConfig(ref this.currConfig);
+				IgfxDH.DataHandler.get_CurrentConfig(ref this.currConfig);
 				this.ShowAllCustomModes(Utils.CUI_FLAG_ALL_MODE);
 				this.PostMsgToCUI();
 			}
@@ -1757,22 +1754,22 @@ namespace GfxUI.Display
 				// The algorithm codes sent to the driver are GTF → 0, CVT → 1, CVT-RB → 2,
 				// CEA-861-B → 3. A string that matches none of these leaves dwTimingAlgo
 				// unchanged.
-				this.customModesData.BasicMode.Mode.dwTimingAlgo = 0U;
+				this.customModesData.BasicMode.Mode.dwTimingAlgo = (uint)_CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_GTF;
 				return;
 			}
 			if (this.comboTimingStandard.Items[selectedIndex].Equals(Utils.LoadResource("CustomModeStandardCVT")))
 			{
-				this.customModesData.BasicMode.Mode.dwTimingAlgo = 1U;
+				this.customModesData.BasicMode.Mode.dwTimingAlgo = (uint)_CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CVT;
 				return;
 			}
 			if (this.comboTimingStandard.Items[selectedIndex].Equals(Utils.LoadResource("CustomModeStandardCVTRB")))
 			{
-				this.customModesData.BasicMode.Mode.dwTimingAlgo = 2U;
+				this.customModesData.BasicMode.Mode.dwTimingAlgo = (uint)_CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CVT_RB;
 				return;
 			}
 			if (this.comboTimingStandard.Items[selectedIndex].Equals(Utils.LoadResource("CustomModeStandardCEA861B")))
 			{
-				this.customModesData.BasicMode.Mode.dwTimingAlgo = 3U;
+				this.customModesData.BasicMode.Mode.dwTimingAlgo = (uint)_CUI_CUSTOM_MODE_TIMING_STD.CUI_TIMING_STD_CEA861B;
 			}
 		}
 
@@ -1883,10 +1880,10 @@ namespace GfxUI.Display
 				}
 				if (this.textboxCustomModeVerScanRate.Text != string.Empty)
 				{
-					this.customModesData.AdvMode.AdvMode.dwVScanRate = (double)Convert.ToUInt32(this.textboxCustomModeVerScanRate.Text, cultureInfo);
+					this.customModesData.AdvMode.AdvMode.dwVScanRate = Convert.ToUInt32(this.textboxCustomModeVerScanRate.Text, cultureInfo);
 					// A round trip through UInt32 that keeps dwVScanRate a whole number. 75 stays
 					// 75.0.
-					this.customModesData.AdvMode.AdvMode.dwVScanRate = (double)Convert.ToUInt32(this.customModesData.AdvMode.AdvMode.dwVScanRate, cultureInfo);
+					this.customModesData.AdvMode.AdvMode.dwVScanRate = Convert.ToUInt32(this.customModesData.AdvMode.AdvMode.dwVScanRate, cultureInfo);
 				}
 				else
 				{
@@ -1908,8 +1905,8 @@ namespace GfxUI.Display
 
 		private void FillHelpText()
 		{
-			string text = Utils.LoadResource("Horizontal");
-			string text2 = Utils.LoadResource("Vertical");
+			string horizontal = Utils.LoadResource("Horizontal");
+			string vertical = Utils.LoadResource("Vertical");
 			// Colour-depth help stays hidden, matching the hidden colour-depth pickers.
 			this.ColorDepthHelpPanel.Visibility = Visibility.Collapsed;
 			this.ColorDepthHelpAdvPanel.Visibility = Visibility.Collapsed;
@@ -1920,28 +1917,28 @@ namespace GfxUI.Display
 			this.helpLabelInterlacedTooltipAdv.Text = (this.helpLabelInterlacedTooltip.Text = Utils.LoadResource("TT_Custom_Modes_Interlaced_Checkbox") + Utils.LoadResource("TT_Custom_Modes_Interlaced_Recommendation") + Utils.LoadResource("OffDisableMsg"));
 			this.helpLabelUnderScanTooltip.Text = Utils.LoadResource("TT_Display_Custom_Resolutions_UnderScan_Slider") + Utils.LoadResource("TT_Display_Custom_Resolutions_UnderScan_Slider2") + Utils.LoadResource("TT_Display_Custom_Resolutions_SliderValueMsg");
 			this.helpLabelTimingStandardTooltip.Text = Utils.LoadResource("TT_Display_Custom_Resolutions_TimingStd_Menu") + Utils.LoadResource("TT_Display_Custom_Resolutions_TimingStd_Menu2");
-			this.helpLabelHFrontPorchTooltip.Text = text + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_H_TextBox2");
-			this.helpLabelVFrontPorchTooltip.Text = text2 + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_V_TextBox2");
-			this.helpLabelHBackPorchTooltip.Text = text + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_H_TextBox2");
-			this.helpLabelVBackPorchTooltip.Text = text2 + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_V_TextBox2");
-			this.helpLabelHSyncWidthTooltip.Text = text + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_H_TextBox2");
-			this.helpLabelVSyncWidthTooltip.Text = text2 + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_V_TextBox2");
-			this.helpLabelHActiveTooltip.Text = text + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_H_TextBox2");
-			this.helpLabelVActiveTooltip.Text = text2 + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_V_TextBox2");
-			this.helpLabelHSyncPolarityTooltip.Text = text + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncPol_H_Menu") + Utils.LoadResource("TT_Display_Custom_Resolutions_CVTorGRTMsg");
-			this.helpLabelVSyncPolarityTooltip.Text = text2 + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncPol_V_Menu") + Utils.LoadResource("TT_Display_Custom_Resolutions_CVTorGRTMsg");
-			this.helpLabelHScanRateTooltip.Text = text + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_H_TextBox2");
-			this.helpLabelVScanRateTooltip.Text = text2 + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_V_TextBox2");
-			this.helpLabelHTotalTooltip.Text = text + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Total_H_TextBox");
-			this.helpLabelVTotalTooltip.Text = text2 + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Total_V_TextBox");
+			this.helpLabelHFrontPorchTooltip.Text = horizontal + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_H_TextBox2");
+			this.helpLabelVFrontPorchTooltip.Text = vertical + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_FrontPorch_V_TextBox2");
+			this.helpLabelHBackPorchTooltip.Text = horizontal + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_H_TextBox2");
+			this.helpLabelVBackPorchTooltip.Text = vertical + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_BackPorch_V_TextBox2");
+			this.helpLabelHSyncWidthTooltip.Text = horizontal + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_H_TextBox2");
+			this.helpLabelVSyncWidthTooltip.Text = vertical + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncWidth_V_TextBox2");
+			this.helpLabelHActiveTooltip.Text = horizontal + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_H_TextBox2");
+			this.helpLabelVActiveTooltip.Text = vertical + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_Active_V_TextBox2");
+			this.helpLabelHSyncPolarityTooltip.Text = horizontal + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncPol_H_Menu") + Utils.LoadResource("TT_Display_Custom_Resolutions_CVTorGRTMsg");
+			this.helpLabelVSyncPolarityTooltip.Text = vertical + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_SyncPol_V_Menu") + Utils.LoadResource("TT_Display_Custom_Resolutions_CVTorGRTMsg");
+			this.helpLabelHScanRateTooltip.Text = horizontal + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_H_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_H_TextBox2");
+			this.helpLabelVScanRateTooltip.Text = vertical + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_V_TextBox") + Utils.LoadResource("TT_Display_Custom_Resolutions_ScanRate_V_TextBox2");
+			this.helpLabelHTotalTooltip.Text = horizontal + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Total_H_TextBox");
+			this.helpLabelVTotalTooltip.Text = vertical + Utils.LoadResource("SingleColon") + Utils.LoadResource("TT_Display_Custom_Resolutions_Total_V_TextBox");
 			this.helpLabelPixelClockAdvTooltip.Text = Utils.LoadResource("TT_Display_Custom_Resolutions_PixelClock_Menu") + Utils.LoadResource("TT_Display_Custom_Resolutions_PixelClock_Msg");
 			this.helpLabelColorDepthAdvTooltip.Text = Utils.LoadResource("TT_Display_Custom_Resolutions_ColorDepth_Menu");
 		}
 
 		private void TextBoxPreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
-			char[] array = e.Text.ToCharArray();
-			if (array[0] >= '0' && array[0] <= '9')
+			char[] typedChars = e.Text.ToCharArray();
+			if (typedChars[0] >= '0' && typedChars[0] <= '9')
 			{
 				e.Handled = false;
 			}

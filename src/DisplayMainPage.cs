@@ -27,8 +27,8 @@ namespace GfxUI.Display {
             // The shift moves the box centre to the canvas centre in real units. Example: canvas
             // 400 at ScaleFactor 10 is 4000. A box from 0 to 3840 gives (4000 - 3840) / 2 = 80,
             // leaving 80 on each side.
-            double alignShiftX = ((double)CanvasMonitorLayout.ActualWidth * ScaleFactor - (boundingBox.Right + boundingBox.Left)) / 2.0;
-            double alignShiftY = ((double)CanvasMonitorLayout.ActualHeight * ScaleFactor - (boundingBox.Bottom + boundingBox.Top)) / 2.0;
+            double alignShiftX = (CanvasMonitorLayout.ActualWidth * ScaleFactor - (boundingBox.Right + boundingBox.Left)) / 2.0;
+            double alignShiftY = (CanvasMonitorLayout.ActualHeight * ScaleFactor - (boundingBox.Bottom + boundingBox.Top)) / 2.0;
             if (alignShiftX != 0 || alignShiftY != 0) {
                 foreach (MonitorControl monitor in adap1Monitors) {
                     monitor.RealRect.X += alignShiftX;
@@ -273,22 +273,22 @@ namespace GfxUI.Display {
         }
 
         private void PopulateOpModesList() {
-            List<uint> DisplayOptions = new List<uint>();
+            List<uint> opModes = new List<uint>();
             // Several mode types can map to one OPMODE, so duplicates are dropped. 0 means no
             // OPMODE. Sorting fixes the list order by OPMODE value.
-            foreach (var kvp in this.SupportedConfig.OpModeDeviceConfigMap.Keys) {
-                uint devConfig = (uint)GfxUI.DataHandler.DisplayConfig.OpmodeFromModeType(kvp);
-                if (0 != devConfig && -1 == DisplayOptions.IndexOf(devConfig)) {
-                    DisplayOptions.Add(devConfig);
+            foreach (var modeType in this.SupportedConfig.OpModeDeviceConfigMap.Keys) {
+                uint opMode = (uint)GfxUI.DataHandler.DisplayConfig.OpmodeFromModeType(modeType);
+                if (0 != opMode && -1 == opModes.IndexOf(opMode)) {
+                    opModes.Add(opMode);
                 }
             }
-            DisplayOptions.Sort();
+            opModes.Sort();
 
             // The list stays disabled when no mode is supported.
             this.MultipleDisplaysWindowInstance.opModeList.IsEnabled = false;
             this.MultipleDisplaysWindowInstance.OpModeCollection.Clear();
-            foreach (uint config in DisplayOptions) {
-                this.MultipleDisplaysWindowInstance.OpModeCollection.Add(Utils.GetOpModeDisplayString(config));
+            foreach (uint opMode in opModes) {
+                this.MultipleDisplaysWindowInstance.OpModeCollection.Add(Utils.GetOpModeDisplayString(opMode));
             }
             if (MultipleDisplaysWindowInstance.OpModeCollection.Count > 0) {
                 this.MultipleDisplaysWindowInstance.opModeList.IsEnabled = true;
@@ -337,9 +337,9 @@ namespace GfxUI.Display {
             // of the same OPMODE and layout, so a third display can be added. SetCollageLayout
             // runs first so that mode type is built with a valid layout.
             if (2 == this._selectedConfig.systemTopology.dwNumOfPaths) {
-                igfxDHLib.OPMODE modeType = GfxUI.DataHandler.DisplayConfig.OpmodeFromModeType(this._selectedConfig.systemTopology.dwOpMode);
-                SetCollageLayout(modeType);
-                UInt32 threeDevsModeTypeOfCurOpmode = (uint)GfxUI.DataHandler.DisplayConfig.ModeTypeFromOpmode(modeType, Constants.MAX_DISPLAYS, (igfxDHLib.CUI_COLLAGE_TYPE)this._selectedConfig.systemTopology.collageConfig.dwCollageLayout);
+                igfxDHLib.OPMODE opMode = GfxUI.DataHandler.DisplayConfig.OpmodeFromModeType(this._selectedConfig.systemTopology.dwOpMode);
+                SetCollageLayout(opMode);
+                UInt32 threeDevsModeTypeOfCurOpmode = GfxUI.DataHandler.DisplayConfig.ModeTypeFromOpmode(opMode, Constants.MAX_DISPLAYS, (igfxDHLib.CUI_COLLAGE_TYPE)this._selectedConfig.systemTopology.collageConfig.dwCollageLayout);
                 if (this.SupportedConfig.OpModeDeviceConfigMap.ContainsKey(threeDevsModeTypeOfCurOpmode)) {
                     List<igfxDHLib.CUI_DEVICE_CONFIG> threeDevsModeOfCurrOpmode = this.SupportedConfig.OpModeDeviceConfigMap[threeDevsModeTypeOfCurOpmode];
                     foreach (igfxDHLib.CUI_DEVICE_CONFIG umodeConfig in threeDevsModeOfCurrOpmode) {
@@ -502,7 +502,7 @@ namespace GfxUI.Display {
                 SetCollageLayout(opMode);
 
                 // update selected config
-                _selectedConfig.systemTopology.dwOpMode = (uint)IgfxDH.DataHandler.get_ModeTypeFromOpmode(opMode, noOfDisplays,
+                _selectedConfig.systemTopology.dwOpMode = IgfxDH.DataHandler.get_ModeTypeFromOpmode(opMode, noOfDisplays,
                                                                                                            (igfxDHLib.CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
 
                 // Hybrid mode leaves the paths unchanged and shows only the hybrid controls with a
@@ -547,7 +547,7 @@ namespace GfxUI.Display {
                         noOfDisplays = (uint)MultipleDisplaysWindowInstance.NumActiveDevices;
 
                         // update selected config
-                        _selectedConfig.systemTopology.dwOpMode = (uint)IgfxDH.DataHandler.get_ModeTypeFromOpmode(opMode, noOfDisplays,
+                        _selectedConfig.systemTopology.dwOpMode = IgfxDH.DataHandler.get_ModeTypeFromOpmode(opMode, noOfDisplays,
                                                                                                                    (igfxDHLib.CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
                         AddOrRemoveDisplayInfoInSelConfig(noOfDisplays);
 
@@ -588,7 +588,7 @@ namespace GfxUI.Display {
             }
 
             if (this._selectedConfig.systemTopology.collageConfig.dwCollageLayout == 0) {
-                this._selectedConfig.systemTopology.collageConfig.dwCollageLayout = 1;
+                this._selectedConfig.systemTopology.collageConfig.dwCollageLayout = (uint)igfxDHLib.CUI_COLLAGE_TYPE.CUI_COLLAGE_HORIZONTAL;
             }
         }
 
@@ -696,10 +696,10 @@ namespace GfxUI.Display {
         /// _isDisplaySelValInProgress flag is raised while combos are set here.
         /// </summary>
         private Boolean MakeDisplaySelectionValid(UInt32 comboBoxIndex) {
-            Boolean validSelection = false;
+            Boolean conflictFound = false;
             if (igfxDHLib.OPMODE.OPMODE_SINGLE == CurrentSelectedOpMode())  // single mode: no need of further processing
             {
-                return validSelection;
+                return conflictFound;
             }
 
             //Create array for numDisplays populated with selected displays
@@ -736,7 +736,7 @@ namespace GfxUI.Display {
                     _deviceOptions[dupDevice].IndexOf(_selectedConfig.systemTopology.pathInfo[comboBoxIndex].dwTargetId);
                 devs[dupDevice] = _selectedConfig.systemTopology.pathInfo[comboBoxIndex].dwTargetId;
                 this._isDisplaySelValInProgress = false;
-                validSelection = true;
+                conflictFound = true;
             }
 
             // Example for the first test: with 3 available devices and 2 paths there are 3*2 = 6
@@ -745,9 +745,9 @@ namespace GfxUI.Display {
             if (_isValidConfigs) {    // check if na to na and current till at least one configuration is active is not required
                 if (SupportedConfig.OpModeDeviceConfigMap.ContainsKey(_selectedConfig.systemTopology.dwOpMode) && SupportedConfig.OpModeDeviceConfigMap[_selectedConfig.systemTopology.dwOpMode].Count
                     == MathUtils.NumberOfPermutations(SupportedConfig.dwAvailDev, _selectedConfig.systemTopology.dwNumOfPaths)) {
-                    return validSelection;
+                    return conflictFound;
                 } else if (numSelectedDevs != _selectedConfig.systemTopology.dwNumOfPaths) {
-                    return validSelection;
+                    return conflictFound;
                 }
             }
 
@@ -785,9 +785,9 @@ namespace GfxUI.Display {
             }
 
             if (applyCurrentSettings) {
-                return validSelection;
+                return conflictFound;
             }
-            validSelection = true;
+            conflictFound = true;
             int defaultRecConfig = 0;   // default applicable configuration index
             // After an invalid pass, this prefers a config that keeps the earlier target of
             // another slot. tempConfigCount is not reset between slots, so a later slot's match
@@ -811,8 +811,7 @@ namespace GfxUI.Display {
                 // If the first remaining config has no device for this slot, the index is set to
                 // the option count. Only the third combo has an item there, the None entry added
                 // after its devices.
-                int ret = _deviceOptions[Count].IndexOf((uint)tempDevConfigs[0].DispDev[Count]);
-                if (ret != -1) {
+                if (_deviceOptions[Count].IndexOf((uint)tempDevConfigs[0].DispDev[Count]) != -1) {
                     _deviceCombos[Count].SelectedIndex = _deviceOptions[Count].IndexOf((uint)tempDevConfigs[defaultRecConfig].DispDev[Count]);
                 } else {
                     _deviceCombos[Count].SelectedIndex = _deviceOptions[Count].Count;
@@ -833,7 +832,7 @@ namespace GfxUI.Display {
                 if (this._selectedConfig.systemTopology.dwNumOfPaths == 1) {// single mode
                     this._selectedConfig.systemTopology.dwOpMode = 1;
                 } else {
-                    this._selectedConfig.systemTopology.dwOpMode = (uint)IgfxDH.DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), _selectedConfig.systemTopology.dwNumOfPaths,
+                    this._selectedConfig.systemTopology.dwOpMode = IgfxDH.DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), _selectedConfig.systemTopology.dwNumOfPaths,
                                                                                                                   (igfxDHLib.CUI_COLLAGE_TYPE)this._selectedConfig.systemTopology.collageConfig.dwCollageLayout);
                 }
                 MakeDisplaySelectionValid(comboBoxIndex);
@@ -842,7 +841,7 @@ namespace GfxUI.Display {
             }
             this._isDisplaySelValInProgress = false;
 
-            return validSelection;
+            return conflictFound;
         }
 
         /// <summary>
@@ -850,13 +849,11 @@ namespace GfxUI.Display {
         /// not count.
         /// </summary>
         private bool isModeInfoSame(igfxDHLib.CUI_MODE_INFO sourceMode, igfxDHLib.CUI_MODE_INFO targetMode) {
-            bool bResult = (sourceMode.wSourceX == targetMode.wSourceX)
+            return (sourceMode.wSourceX == targetMode.wSourceX)
                 && (sourceMode.wSourceY == targetMode.wSourceY)
                 && (sourceMode.wRefreshRate == targetMode.wRefreshRate)
                 && (sourceMode.wRotation == targetMode.wRotation)
                 && (sourceMode.bIsProgressive == targetMode.bIsProgressive);
-
-            return bResult;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace GfxUI.Display
 
 		public SupportedConfigWrapper SupportedConfig;
 		readonly GfxUI.DataHandler.DisplayConfig.GraphicsModes _graphicsModes;
-		igfxDHLib._CUI_ASPECT_OPTIONS[] backupCustomScalingData = new igfxDHLib._CUI_ASPECT_OPTIONS[3];
+		igfxDHLib._CUI_ASPECT_OPTIONS[] backupCustomScalingData = new igfxDHLib._CUI_ASPECT_OPTIONS[Constants.MAX_DISPLAYS];
 
 		igfxDHLib.CUI_AVI_INFOFRAME[] _advancedHDMISettings;
 		igfxDHLib.CUI_AVI_INFOFRAME[] _backupAdvancedHDMISettings;
@@ -48,7 +48,7 @@ namespace GfxUI.Display
 		readonly List<uint> _thirdDeviceOptions;
 		readonly List<uint>[] _deviceOptions;
 		readonly List<uint> _appliedDeviceOptions;
-		Rect[] _positionData = new Rect[3];
+		Rect[] _positionData = new Rect[Constants.MAX_DISPLAYS];
 		private Collection<IdentityWindow> IdWindows = new Collection<IdentityWindow>();
 		int _currentResolutionIndex = -1;
 		int _currentRefreshRateIndex = -1;
@@ -140,8 +140,8 @@ namespace GfxUI.Display
 				_graphicsModes = new GfxUI.DataHandler.DisplayConfig.GraphicsModes();
 			
 
-			_advancedHDMISettings = new igfxDHLib.CUI_AVI_INFOFRAME[3];
-			_backupAdvancedHDMISettings = new igfxDHLib.CUI_AVI_INFOFRAME[3];
+			_advancedHDMISettings = new igfxDHLib.CUI_AVI_INFOFRAME[Constants.MAX_DISPLAYS];
+			_backupAdvancedHDMISettings = new igfxDHLib.CUI_AVI_INFOFRAME[Constants.MAX_DISPLAYS];
 
 			Utils.PopulateDeviceSerialList();
 			CreateHeaderMenu();
@@ -337,7 +337,7 @@ namespace GfxUI.Display
 		/// </summary>
 		public void UpdateHeaderMenuforDP()
 		{
-			int temp = menuoptions.Count;
+			int previousMenuCount = menuoptions.Count;
 
 			if (Utils.IsDPTopologySupported())
 			{
@@ -363,7 +363,7 @@ namespace GfxUI.Display
 			}
 			// Only a real change to the tab list discards pending changes and resets the
 			// selection; an unchanged list leaves the page alone.
-			if (menuoptions.Count != temp)
+			if (menuoptions.Count != previousMenuCount)
 			{
 				// Pending changes are cancelled before the tab list changes, because the page they
 				// belong to may be about to disappear.
@@ -403,8 +403,6 @@ namespace GfxUI.Display
 		/// </summary>
 		public void UpdateHeaderMenuforWD()
 		{
-			int temp = menuoptions.Count;
-
 			if (Utils.IsWinTOrAbove() && Utils.IsMiracastFeatureSupported())
 			{
 				if (("" != wirelessDisplaySettingsString) && (!menuoptions.Contains(wirelessDisplaySettingsString)))

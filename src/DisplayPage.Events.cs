@@ -145,7 +145,7 @@ namespace GfxUI.Display
 
             // Records the count after the add or remove above.
             lastSelectedNumPaths = _selectedConfig.systemTopology.dwNumOfPaths;
-            _selectedConfig.systemTopology.dwOpMode = (uint)IgfxDH.DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), _selectedConfig.systemTopology.dwNumOfPaths, (CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
+            _selectedConfig.systemTopology.dwOpMode = IgfxDH.DataHandler.get_ModeTypeFromOpmode(CurrentSelectedOpMode(), _selectedConfig.systemTopology.dwNumOfPaths, (CUI_COLLAGE_TYPE)_selectedConfig.systemTopology.collageConfig.dwCollageLayout);
 
             UpdatePinnedState(_selectedConfig.systemTopology.dwNumOfPaths, false);
             // After the count dropped below three there is no third path to assign. Every path is
@@ -340,7 +340,7 @@ namespace GfxUI.Display
             // Earlier custom values are reused only when this path currently holds compensation 8
             // and deviceID is the target on that same path. Otherwise the custom X/Y come from the
             // mode list.
-            if (8 == _selectedConfig.systemTopology.pathInfo[displayIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation
+            if ((int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM == _selectedConfig.systemTopology.pathInfo[displayIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation
                 && deviceID == _selectedConfig.systemTopology.pathInfo[displayIndex].dwTargetId)
             {
                 tempscalingOptions.dwDeviceID = deviceID;
@@ -672,7 +672,7 @@ namespace GfxUI.Display
 
             // This check comes after the selection steps above because they may have just written
             // 8 into wCompensation.
-            if (8 == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation)
+            if ((int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation)
             {
                 DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.hzSlider.Value = _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCustomX;
                 DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.hzSlider.Minimum = 0;
@@ -737,7 +737,7 @@ namespace GfxUI.Display
         /// </summary>
         private bool IsCustomOrMDSSelected()
         {
-            return (8 == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation
+            return ((int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation
                 || (ushort)(igfxDHLib._CUI_ASPECT_RATIO.CUI_CP_USE_MDS) == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation);
         }
         /// <summary>
@@ -750,7 +750,7 @@ namespace GfxUI.Display
             bool isOnlyOneGPUScalingSupported = false;
             foreach (Utils.CIntStringPair CustomElement in ScalingStrings)
             {
-                if ((uint)igfxDHLib._CUI_ASPECT_RATIO.CUI_CP_USE_MDS != CustomElement.u32Value && 8u != CustomElement.u32Value && CustomElement.IsSupported(scalingOptions.dwSupportedAspectOption))
+                if ((uint)igfxDHLib._CUI_ASPECT_RATIO.CUI_CP_USE_MDS != CustomElement.u32Value && (uint)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM != CustomElement.u32Value && CustomElement.IsSupported(scalingOptions.dwSupportedAspectOption))
                 {
                     supportedGPUScalingTypesCnt++;
                     if (supportedGPUScalingTypesCnt > 1)
@@ -783,7 +783,7 @@ namespace GfxUI.Display
             backupCustomScalingData[displayIndex].mode.vmRefreshRate = topology.systemTopology.pathInfo[displayIndex].modeInfo.wRefreshRate;
             backupCustomScalingData[displayIndex].mode.InterlaceFlag = (ushort)(topology.systemTopology.pathInfo[displayIndex].modeInfo.bIsProgressive == igfxDHLib._CUI_SCAN_LINE_ORDER.CUI_IS_PROGRESSIVE ? 0 : 1);
             // The backup is always stored with aspect option 8.
-            backupCustomScalingData[displayIndex].dwCurrentAspectOption = 8u;
+            backupCustomScalingData[displayIndex].dwCurrentAspectOption = (uint)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM;
             backupCustomScalingData[displayIndex].customScalingX.dwCustomActionCurrent = scalingOptions.customScalingX.dwCustomActionCurrent;
             backupCustomScalingData[displayIndex].customScalingY.dwCustomActionCurrent = scalingOptions.customScalingY.dwCustomActionCurrent;
             // A non-zero target id here marks the slot as filled for

@@ -33,7 +33,7 @@ namespace GfxUI.Display
                 // A compensation of 8 is custom scaling, which exposes the X/Y sliders. The value
                 // is set before Minimum/Maximum, so it is clamped against whatever range the
                 // slider held before.
-                if (_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == 8)
+                if (_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == (int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM)
                 {
                     //Custom Scaling selected -> Allow user to adjust X and Y
                     IntelSlider customScalingHorizontalSlider = DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.hzSlider;
@@ -50,7 +50,7 @@ namespace GfxUI.Display
                 }
 
                 //Do not show OverrideScaling option for these scaling values or if only one GPU scaling is supported
-                if (_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == 8 || _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == 64 || isOnlyOneGPUScalingSupported)
+                if (_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == (int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM || _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == (int)igfxDHLib._CUI_ASPECT_RATIO.CUI_CP_USE_MDS || isOnlyOneGPUScalingSupported)
                 {
                     DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.OverrideScalingCheckBox.Visibility = Visibility.Collapsed;
                     DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.OverrideScalingGrid.Visibility = Visibility.Collapsed;
@@ -188,8 +188,7 @@ namespace GfxUI.Display
                 // Before that OS level, the MIPI check uses the connector type instead. The native
                 // mode's H/V are swapped only in the local deviceInfo copy used for the preview.
                 if (!Utils.IsWinTOrAbove()) {
-                    igfxDHLib.DataHandlerClass DH = IgfxDH.DataHandler;
-                    uint ret=DH.get_ConnectorInfo(_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].dwTargetId,ref connectorInfo);
+                    IgfxDH.DataHandler.get_ConnectorInfo(_selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].dwTargetId,ref connectorInfo);
                     //  For non-WinT OSes, check only for Connector type CUI_CONNECTOR_TYPE_MIPI
                     if (Utils.CUI_CONNECTOR_TYPE_MIPI == connectorInfo.dwAttachedConnector && (164u & _selectedConfig.systemTopology.dwOpMode) != 0)
                     {
@@ -248,7 +247,7 @@ namespace GfxUI.Display
                     CloseIdWindows();
                     // Fixed to the first three paths. It assumes pathInfo has at least three
                     // entries, and a zero target id marks an unused slot.
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < Constants.MAX_DISPLAYS; i++)
                     {
                         if (_selectedConfig.systemTopology.pathInfo[i].dwTargetId != 0)
                         {
@@ -509,7 +508,7 @@ namespace GfxUI.Display
                 CUI_GET_CURRCONFIG_ARGS backupDisplayConfigSettings = new CUI_GET_CURRCONFIG_ARGS();
                 Utils.CloneConfig(_currentConfig, ref backupDisplayConfigSettings);
 
-                _CUI_ASPECT_OPTIONS[] backupCustomScalingDataBackup = new _CUI_ASPECT_OPTIONS[3];
+                _CUI_ASPECT_OPTIONS[] backupCustomScalingDataBackup = new _CUI_ASPECT_OPTIONS[Constants.MAX_DISPLAYS];
                 CloneCustomScalingData(backupCustomScalingData, ref backupCustomScalingDataBackup);
 
                 // Stays true if audio validation fails or an exception is thrown, because it is
@@ -677,7 +676,7 @@ namespace GfxUI.Display
                             // across displays after a topology change.
                             for (uint i = 0; i < _selectedConfig.systemTopology.dwNumOfPaths; i++)
                             {
-                                if (8 == backupDisplayConfigSettings.systemTopology.pathInfo[i].modeInfo.systemCompensation.stCurrentCompensation.wCompensation &&
+                                if ((int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM == backupDisplayConfigSettings.systemTopology.pathInfo[i].modeInfo.systemCompensation.stCurrentCompensation.wCompensation &&
                                     backupCustomScalingData[i].dwDeviceID == backupDisplayConfigSettings.systemTopology.pathInfo[i].dwTargetId)
                                 {
                                     backupDisplayConfigSettings.systemTopology.pathInfo[i].modeInfo.systemCompensation.stCurrentCompensation.wCustomX = (ushort)backupCustomScalingData[i].customScalingX.dwCustomActionCurrent;
@@ -799,7 +798,7 @@ namespace GfxUI.Display
                     _selectedConfig.systemTopology.pathInfo[i].modeInfo.systemCompensation.stCurrentCompensation.wCustomX = (ushort)backupCustomScalingData[i].customScalingX.dwCustomActionCurrent;
                     _selectedConfig.systemTopology.pathInfo[i].modeInfo.systemCompensation.stCurrentCompensation.wCustomY = (ushort)backupCustomScalingData[i].customScalingY.dwCustomActionCurrent;
 
-                    if (_currentConfig.systemTopology.pathInfo[i].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == 8)
+                    if (_currentConfig.systemTopology.pathInfo[i].modeInfo.systemCompensation.stCurrentCompensation.wCompensation == (int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM)
                     {
                         FillAndSetCustomScaling(i, backupCustomScalingData[i].customScalingX.dwCustomActionCurrent, backupCustomScalingData[i].customScalingY.dwCustomActionCurrent);
                     }

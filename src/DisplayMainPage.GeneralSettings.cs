@@ -618,10 +618,10 @@ namespace GfxUI.Display
         /// </summary>
         private void FillAndSetCustomScaling(int displayIndex, uint customX, uint customY)
         {
-            int currentDisplayCount = Utils.GetDisplayIndexInCurrentConfig(_selectedConfig.systemTopology.pathInfo[displayIndex].dwTargetId, _currentConfig);
-            if (currentDisplayCount != -1 &&
+            int currentDisplayIndex = Utils.GetDisplayIndexInCurrentConfig(_selectedConfig.systemTopology.pathInfo[displayIndex].dwTargetId, _currentConfig);
+            if (currentDisplayIndex != -1 &&
                 (int)igfxDHLib._CUI_SCALING_MODE.CUI_SCALE_CUSTOM ==
-                _currentConfig.systemTopology.pathInfo[currentDisplayCount].modeInfo.systemCompensation.stCurrentCompensation.wCompensation)
+                _currentConfig.systemTopology.pathInfo[currentDisplayIndex].modeInfo.systemCompensation.stCurrentCompensation.wCompensation)
             {
                 igfxDHLib._CUI_ASPECT_OPTIONS selectedAspectInfo = new igfxDHLib._CUI_ASPECT_OPTIONS();
 
@@ -629,7 +629,7 @@ namespace GfxUI.Display
                 selectedAspectInfo.customScalingY.dwCustomActionCurrent = customY;
 
                 //Fill other attributes.
-                Utils.FillAspectOptions(displayIndex, currentDisplayCount, _selectedConfig, ref selectedAspectInfo);
+                Utils.FillAspectOptions(displayIndex, currentDisplayIndex, _selectedConfig, ref selectedAspectInfo);
 
                 // Runs after FillAspectOptions so the fullscreen option always overrides whatever
                 // that call filled in.
@@ -644,8 +644,8 @@ namespace GfxUI.Display
                     IgfxDH.DataHandler.set_ScalingData(ref selectedAspectInfo, 0);
 
                     // The (ushort) cast keeps only the low 16 bits of the uint value.
-                    _currentConfig.systemTopology.pathInfo[currentDisplayCount].modeInfo.systemCompensation.stCurrentCompensation.wCustomX = (ushort)customX;
-                    _currentConfig.systemTopology.pathInfo[currentDisplayCount].modeInfo.systemCompensation.stCurrentCompensation.wCustomY = (ushort)customY;
+                    _currentConfig.systemTopology.pathInfo[currentDisplayIndex].modeInfo.systemCompensation.stCurrentCompensation.wCustomX = (ushort)customX;
+                    _currentConfig.systemTopology.pathInfo[currentDisplayIndex].modeInfo.systemCompensation.stCurrentCompensation.wCustomY = (ushort)customY;
                 }
                 catch (Exception)
                 {

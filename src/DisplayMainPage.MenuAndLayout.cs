@@ -93,24 +93,24 @@ namespace GfxUI.Display
         private bool ShowInactiveConfigurationMessage()
         {
             string msgcaption = GfxUI.DataHandler.Settings.GetAppName();
-            GfxMessageBoxResult result = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, Utils.LoadResource("InactiveConfigMessage") + Utils.LoadResource("InactiveConfigNavigationMessage"), msgcaption, GfxMessageBoxImage.None, GfxMessageBoxButton.OK, new List<string> { Utils.LoadResource("OK")});
+            GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, Utils.LoadResource("InactiveConfigMessage") + Utils.LoadResource("InactiveConfigNavigationMessage"), msgcaption, GfxMessageBoxImage.None, GfxMessageBoxButton.OK, new List<string> { Utils.LoadResource("OK")});
             // This always returns true, so callers can return its result directly as "navigation
             // blocked".
             return true;
         }
-        private bool UpdatePage(string selectedIndex)
+        private bool UpdatePage(string menuItem)
         {
             bool rt = true;
 
             // While the wireless tab is loaded with unapplied changes (Apply enabled), switching
             // to any other tab is refused on Windows T or above.
-            if (Utils.IsWinTOrAbove() && WirelessDisplaySettingsTab != null && WirelessDisplaySettingsTab.IsLoaded && (applyButton.IsEnabled && wirelessDisplaySettingsString != selectedIndex))
+            if (Utils.IsWinTOrAbove() && WirelessDisplaySettingsTab != null && WirelessDisplaySettingsTab.IsLoaded && (applyButton.IsEnabled && wirelessDisplaySettingsString != menuItem))
             {
                 ShowInactiveConfigurationMessage();
                 return false;
             }
 
-            if (displaySettingsString == selectedIndex)
+            if (displaySettingsString == menuItem)
             {
                 // Navigate to the desired screen if the audio data is valid.
                 if ((IsAudioInitialized() && AudioSettingsTab.IsModifiedAudioSettingsValid()) || (AudioSettingsTab == null))
@@ -129,7 +129,7 @@ namespace GfxUI.Display
 
             // This chain is evaluated separately from the general-settings check above, so exactly
             // one of its branches handles any other tab string.
-            if (colorSettingsString == selectedIndex)
+            if (colorSettingsString == menuItem)
             {
                 // Navigate to the desired screen if the audio data is valid.
                 if ((IsAudioInitialized() && AudioSettingsTab.IsModifiedAudioSettingsValid()) || (AudioSettingsTab == null ))
@@ -145,7 +145,7 @@ namespace GfxUI.Display
                     rt = false;
                 }
             }
-            else if (multipleDisplaysString == selectedIndex)
+            else if (multipleDisplaysString == menuItem)
             {
                 // Navigate to the desired screen if the audio data is valid.
                 if ((IsAudioInitialized() && AudioSettingsTab.IsModifiedAudioSettingsValid()) || (AudioSettingsTab == null))
@@ -160,7 +160,7 @@ namespace GfxUI.Display
                     rt = false;
                 }
             }
-            else if (audioSettingsString == selectedIndex)
+            else if (audioSettingsString == menuItem)
             {
                 
                 contentGrid.Children.Clear();
@@ -168,7 +168,7 @@ namespace GfxUI.Display
                 AddAppBarButtons();
                 AudioSettingsTabInstance.AddAppBarButtons();
             }
-            else if (CustomResolutionsString == selectedIndex)
+            else if (CustomResolutionsString == menuItem)
             {
                 
                 // Identity windows are closed first so that the window count check below can reach
@@ -196,7 +196,7 @@ namespace GfxUI.Display
 
                 }
             }
-            else if (wirelessDisplaySettingsString == selectedIndex)
+            else if (wirelessDisplaySettingsString == menuItem)
             {
                
                 contentGrid.Children.Clear();
@@ -205,7 +205,7 @@ namespace GfxUI.Display
                 appBar.AddButton(applyButton);
                 appBar.AddButton(cancelButton);
             }
-            else if (DPTopologyString == selectedIndex)
+            else if (DPTopologyString == menuItem)
             {
                 if(applyButton.IsEnabled)
                 {
@@ -282,18 +282,18 @@ namespace GfxUI.Display
         {
             // The monitor count follows the path count of the selected configuration.
             // _positionData and pathInfo must hold at least this many entries.
-            int remainingMonitorCnt = (int)_selectedConfig.systemTopology.dwNumOfPaths;
+            int monitorCount = (int)_selectedConfig.systemTopology.dwNumOfPaths;
 
             uint Index = 1;
             
             try
             {
                 CanvasMonitorLayout.Children.Clear(); 
-                adap1Monitors = new MonitorControl[remainingMonitorCnt];
+                adap1Monitors = new MonitorControl[monitorCount];
 
                 MonitorControl.ScaleFactor = ScaleFactor;
 
-                for (int i = 0; i < remainingMonitorCnt; i++)
+                for (int i = 0; i < monitorCount; i++)
                 {
                     if(updateSizeFromSelConfig)
                     {
@@ -335,7 +335,7 @@ namespace GfxUI.Display
 
                 //Dos't make sense to have in the same pos as it breaks the order of monitor wrt to the index
                 //That is monitor adapters and monitors
-                for (Index = 1; Index < remainingMonitorCnt; Index++)
+                for (Index = 1; Index < monitorCount; Index++)
                 {
                     if ((_positionData[Index].X == _positionData[0].X) && (_positionData[Index].Y == _positionData[0].Y))
                     {
@@ -345,7 +345,7 @@ namespace GfxUI.Display
                     offset += _positionData[Index].Width;
                 }
 
-                for (Index = 0; Index < remainingMonitorCnt; Index++)
+                for (Index = 0; Index < monitorCount; Index++)
                 {
                     adap1Monitors[Index] = new MonitorControl();
                     Rect rect = _positionData[Index];
@@ -680,7 +680,7 @@ namespace GfxUI.Display
             {
                 AttachedLeftAlones.Clear();
                 // uint.MaxValue serves as "no candidate yet", so any real distance replaces it.
-                double dirOfMove = uint.MaxValue;
+                double leastRequiredMove = uint.MaxValue;
                 MonitorControl leastDistanceAway = null;
                 Point dirOfAttachReq = new Point();
                 Point currentMove = new Point();
@@ -689,10 +689,10 @@ namespace GfxUI.Display
                     if (!AttachedMonitorList.Contains(m))
                     {
                         double requiredMove = GetAttachmentMove(m, ref currentMove);
-                        if (requiredMove < dirOfMove)
+                        if (requiredMove < leastRequiredMove)
                         {
                             leastDistanceAway = m;
-                            dirOfMove = requiredMove;
+                            leastRequiredMove = requiredMove;
                             dirOfAttachReq.X = currentMove.X;
                             dirOfAttachReq.Y = currentMove.Y;
                         }
@@ -763,9 +763,9 @@ namespace GfxUI.Display
             double moveDistance = uint.MaxValue;
             Point currentMove = new Point();
 
-            foreach (MonitorControl movedMonitor in AttachedMonitorList)
+            foreach (MonitorControl attachedMonitor in AttachedMonitorList)
             {
-                double currentMoveDist = GetAttachmentDistance(ReferenceMonitor.RealRect, movedMonitor.RealRect, ref currentMove);
+                double currentMoveDist = GetAttachmentDistance(ReferenceMonitor.RealRect, attachedMonitor.RealRect, ref currentMove);
 
                 if (currentMoveDist < moveDistance)
                 {
@@ -888,13 +888,13 @@ namespace GfxUI.Display
 
         private void ResizeMonitors()
         {
-            Rect canvasRect = MonitorControl.Primary.RealRect;
-            Rect monitorsRect = new Rect(canvasRect.X, canvasRect.Y, canvasRect.Width, canvasRect.Height);
+            Rect primaryRect = MonitorControl.Primary.RealRect;
+            Rect monitorsRect = new Rect(primaryRect.X, primaryRect.Y, primaryRect.Width, primaryRect.Height);
             MonitorPositionChangedEventArgs args = new MonitorPositionChangedEventArgs();
 
             // Using 80% of the canvas leaves a 20% margin around the monitor arrangement.
             double overFlowScaleLevel = .8;     // Level to which the monitor arrangement rects can scale in relation to canvas rect
-            double width, height;
+            double widthScale, heightScale;
             double oldScaleFactor = ScaleFactor;
 
 
@@ -904,18 +904,18 @@ namespace GfxUI.Display
             }
 
             // The union starts from the primary's rect, so the bounds always include it.
-            width = monitorsRect.Width / (CanvasMonitorLayout.ActualWidth * overFlowScaleLevel);
-            height = monitorsRect.Height / (CanvasMonitorLayout.ActualHeight * overFlowScaleLevel);
+            widthScale = monitorsRect.Width / (CanvasMonitorLayout.ActualWidth * overFlowScaleLevel);
+            heightScale = monitorsRect.Height / (CanvasMonitorLayout.ActualHeight * overFlowScaleLevel);
 
             // The larger ratio is used so both dimensions fit. For example, a 3200x1080 union on a
             // 400x300 canvas gives 3200/320 = 10 and 1080/240 = 4.5, so ScaleFactor becomes 10.
-            if (width > height)
+            if (widthScale > heightScale)
             {
-                ScaleFactor = width;
+                ScaleFactor = widthScale;
             }
             else
             {
-                ScaleFactor = height;
+                ScaleFactor = heightScale;
             }
             if (oldScaleFactor != ScaleFactor)
             {

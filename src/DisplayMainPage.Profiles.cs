@@ -599,7 +599,7 @@ namespace GfxUI.Display
                 if (!isColorFeatureDataPresent)
                 {
                     // The colour data holds three per-device entries.
-                    for (uint ulDeviceIndex = 0; ulDeviceIndex < 3; ulDeviceIndex++)
+                    for (uint ulDeviceIndex = 0; ulDeviceIndex < Constants.MAX_DISPLAYS; ulDeviceIndex++)
                     {
                         profileData.DisplayInfo.ColorInfo[ulDeviceIndex] = backupData.DisplayInfo.ColorInfo[ulDeviceIndex];
                     }
@@ -667,7 +667,7 @@ namespace GfxUI.Display
         {
             // This returns the first of the three entries with a matching device ID. On false,
             // colorInfo is left unchanged.
-            for (int index = 0; index < 3; index++)
+            for (int index = 0; index < Constants.MAX_DISPLAYS; index++)
             {
                 if (currrentSettings.DisplayInfo.ColorInfo[index].ulDeviceID == deviceID)
                 {

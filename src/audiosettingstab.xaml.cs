@@ -79,7 +79,7 @@ namespace GfxUI.Display
                 {
                     string msg = Utils.LoadResource("AudioSelectTwoDisplaysWarning");
                     string title = DataHandler.Settings.GetAppName();
-                    GfxMessageBoxResult result = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, msg, title, GfxMessageBoxImage.Information, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") });
+                    GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, msg, title, GfxMessageBoxImage.Information, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") });
                     bIsValid = false;
                 }
                 else
@@ -658,7 +658,7 @@ namespace GfxUI.Display
             {
                 string msg = Utils.LoadResource("AudioSelectTwoDisplaysWarning");
                 string title = DataHandler.Settings.GetAppName();
-                GfxMessageBoxResult result = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, msg, title, GfxMessageBoxImage.Information, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") });
+                GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterOwner, msg, title, GfxMessageBoxImage.Information, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") });
                 // Unchecking fires the UnChecked handlers, which remove each display's flag from
                 // AudioPriority. After three boxes were checked, the mask ends where it started
                 // before any were checked.
@@ -807,7 +807,7 @@ namespace GfxUI.Display
                 //show message audio settings can't be modified
                 string msg = Utils.LoadResource("AudioDisplayChangedWarning");
                 string title = DataHandler.Settings.GetAppName();
-                GfxMessageBoxResult result = GfxMessageBoxControl.ShowDialogMe(Application.Current.MainWindow, WindowStartupLocation.CenterOwner, msg, title, GfxMessageBoxImage.Warning, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") });
+                GfxMessageBoxControl.ShowDialogMe(Application.Current.MainWindow, WindowStartupLocation.CenterOwner, msg, title, GfxMessageBoxImage.Warning, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") });
             }
             return isValid;
         }

@@ -146,8 +146,8 @@ namespace GfxUI.Display
             // separate from the loop and reads pathInfo at DisplaySelectedIndex.
             if (deviceID == _selectedConfig.systemTopology.pathInfo[DisplaySelectedIndex].dwTargetId)
             {
-                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.hzSlider.Value = (double)(scaling & 0xFFFF);
-                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.vtSlider.Value = (double)((scaling >> 16) & 0xFFFF);
+                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.hzSlider.Value = scaling & 0xFFFF;
+                DisplaySettingsWindowInstance.DisplayGeneralSettingsControlInstance.vtSlider.Value = (scaling >> 16) & 0xFFFF;
             }
 
             IsCustomScalingUpdateInProgress = false;

@@ -127,11 +127,11 @@ namespace GfxUI.Display
         /// <summary>Fills the profile's three colour entries with the colours of the configuration's displays.</summary>
         public void UpdateColorInfoToProfile(ref _CUI_PROFILE_DATA profileData)
         {
-            profileData.DisplayInfo.ColorInfo = new _CUI_COLOR_INFO[3];
+            profileData.DisplayInfo.ColorInfo = new _CUI_COLOR_INFO[Constants.MAX_DISPLAYS];
             int index = 0;
             foreach (uint id in Devices())
             {
-                if (index == 3)
+                if (index == Constants.MAX_DISPLAYS)
                 {
                     break;
                 }

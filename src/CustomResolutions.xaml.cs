@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using System.Windows.Media;
 using GfxUI.CustomControls;
 using GfxUI.DataHandler;
 using GfxUtils;
